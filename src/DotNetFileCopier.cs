@@ -30,3 +30,38 @@ namespace PQA_PC
     /// </summary>
     public delegate CopyFileCallbackAction CopyFileCallback(FileInfo source, FileInfo destination, Object state, Int64 totalFileSize, Int64 totalBytesTransferred);
 }
+
+namespace PQA_PC
+{
+    /// <summary>
+    /// Copies a file in chunks, reporting progress through the callback after each chunk; the callback's
+    /// answer continues, cancels (the partial copy is removed), stops or quiets (no more reports) the copy.
+    /// </summary>
+    public static class FileRoutines
+    {
+        public static void CopyFile(FileInfo source, FileInfo destination, CopyFileOptions options, CopyFileCallback callback, object state)
+        {
+            if ((options & CopyFileOptions.FailIfDestinationExists) != 0 && destination.Exists)
+                throw new IOException("File exists: " + destination.FullName);
+            long total = source.Length, done = 0;
+            bool quiet = false, removePartial = false;
+            var buffer = new byte[64 * 1024];
+            using (var input = source.OpenRead())
+            using (var output = new FileStream(destination.FullName, FileMode.Create, FileAccess.Write))
+            {
+                int n;
+                while ((n = input.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    output.Write(buffer, 0, n);
+                    done += n;
+                    if (quiet || callback == null) continue;
+                    var action = callback(source, destination, state, total, done);
+                    if (action == CopyFileCallbackAction.Quiet) quiet = true;
+                    else if (action != CopyFileCallbackAction.Continue) { removePartial = action == CopyFileCallbackAction.Cancel; break; }
+                }
+            }
+            if (removePartial) destination.Delete();
+            if (done < total) throw new OperationCanceledException("Copy stopped: " + source.FullName);
+        }
+    }
+}

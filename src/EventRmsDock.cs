@@ -95,7 +95,7 @@ namespace PQA_PC
         {
             try
             {
-                string connectionString = $"Filename={rd.DbPath};Mode=ReadOnly";
+                string connectionString = $"Filename={rd.DbPath};ReadOnly=true";
                 using ( var db = new LiteDatabase(connectionString) )
                 {
                     // The index is zero-padded to eight digits, so 42 becomes "00000042.EVF".

@@ -85,7 +85,7 @@ namespace PQA_PC
 
             try
             {
-                using (var db = new LiteDatabase($"Filename={rd.DbPath};Mode=ReadOnly"))
+                using (var db = new LiteDatabase($"Filename={rd.DbPath};ReadOnly=true"))
                 {
                     string fn = $"{idx:D8}.EWA";
                     // The upper-case name is tried first. If neither name exists, OpenRead throws

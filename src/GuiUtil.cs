@@ -129,7 +129,9 @@ namespace PQA_PC
             DataGridViewCellStyle alignRightStyle = new DataGridViewCellStyle
             {
                 Alignment = DataGridViewContentAlignment.MiddleRight,
-                Font = new System.Drawing.Font("Noto Sans Mono ExtCond Med", 8.25F)};
+                Font = new System.Drawing.Font("Noto Sans Mono ExtCond Med", 8.25F),
+                ForeColor = SystemColors.ControlText, BackColor = SystemColors.Window,
+                SelectionForeColor = SystemColors.HighlightText, SelectionBackColor = SystemColors.Highlight};
             dgv.DefaultCellStyle = alignRightStyle;
         }
 

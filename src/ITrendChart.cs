@@ -2,6 +2,7 @@ using ScottPlot;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using Color = System.Drawing.Color;
 
 namespace PQA_PC
 {
@@ -21,7 +22,7 @@ namespace PQA_PC
         void SetCursorPosition(DateTime dt);
         void SetCursorRange(DateTime startDateTime, DateTime endDateTime);
         void SetGroupingMode(LogTrend.GroupingMode mode);
-        void ChartSizeRefresh(bool showXLabel, bool isForPrint = false);
+        void ChartSizeRefresh(bool showXLabel = true, bool isForPrint = false);
         void SetLegendVisible(bool visible);
         Bitmap ExportBitmap(PrintOption option);
         /// <summary>

@@ -252,7 +252,7 @@ namespace PQA_PC
             List<DateTime> ret = new List<DateTime>();
             try
             {
-                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", dbpath)))
+                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", dbpath)))
                 {
                     using (var stream = db.FileStorage.OpenRead(s + "_time"))
                     {
@@ -282,7 +282,7 @@ namespace PQA_PC
             List<DateTime> ret = new List<DateTime>();
             try
             {
-                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", recordData.DbPath)))
+                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", recordData.DbPath)))
                 {
                     using (var stream = db.FileStorage.OpenRead(s + "_time"))
                     {
@@ -312,7 +312,7 @@ namespace PQA_PC
             List<DateTime> ret = new List<DateTime>();
             try
             {
-                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", dbpath)))
+                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", dbpath)))
                 {
                     using (var stream = db.FileStorage.OpenRead("inp_start_time"))
                     {
@@ -342,7 +342,7 @@ namespace PQA_PC
             List<uint> ret = new List<uint>();
             try
             {
-                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", dbpath)))
+                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", dbpath)))
                 {
                     using (var stream = db.FileStorage.OpenRead("inp_interval_seq"))
                     {
@@ -368,7 +368,7 @@ namespace PQA_PC
             List<uint> ret = new List<uint>();
             try
             {
-                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", dbpath)))
+                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", dbpath)))
                 {
                     using (var stream = db.FileStorage.OpenRead("inp_block_seq"))
                     {
@@ -393,7 +393,7 @@ namespace PQA_PC
             List<uint> ret = new List<uint>();
             try
             {
-                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", dbpath)))
+                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", dbpath)))
                 {
                     using (var stream = db.FileStorage.OpenRead("inp_block_seq3s_o"))
                     {
@@ -418,7 +418,7 @@ namespace PQA_PC
             List<uint> ret = new List<uint>();
             try
             {
-                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", dbpath)))
+                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", dbpath)))
                 {
                     using (var stream = db.FileStorage.OpenRead("inp_block_seq3s_n"))
                     {
@@ -443,7 +443,7 @@ namespace PQA_PC
             List<uint> ret = new List<uint>();
             try
             {
-                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", dbpath)))
+                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", dbpath)))
                 {
                     using (var stream = db.FileStorage.OpenRead("inp_block_seq10m"))
                     {
@@ -629,7 +629,7 @@ namespace PQA_PC
                 {
                     return GetSig2U1Data(dbpath);
                 }
-                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", dbpath)))
+                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", dbpath)))
                 {
                     var file = db.FileStorage.FindById(s.ToString());
                     if (file == null)
@@ -798,19 +798,19 @@ namespace PQA_PC
             FileStream[] fss = null;
             BinaryWriter[] bws = null;
             LiteDatabase db = null;
-            LiteFileStream timedata = null;
-            LiteFileStream harmTimedata = null;
-            LiteFileStream harm5thdata = null;
-            LiteFileStream intharm5thdata = null;
-            LiteFileStream intervalseqdata = null;
-            LiteFileStream blockseqdata = null;
-            LiteFileStream blockseq3sOdata = null;
-            LiteFileStream blockseq3sNdata = null;
-            LiteFileStream blockseq10mdata = null;
-            LiteFileStream pinstMaxData = null;
-            LiteFileStream sig1U1 = null;
-            LiteFileStream sig2U1 = null;
-            LiteFileStream flagging = null;
+            LiteFileStream<string> timedata = null;
+            LiteFileStream<string> harmTimedata = null;
+            LiteFileStream<string> harm5thdata = null;
+            LiteFileStream<string> intharm5thdata = null;
+            LiteFileStream<string> intervalseqdata = null;
+            LiteFileStream<string> blockseqdata = null;
+            LiteFileStream<string> blockseq3sOdata = null;
+            LiteFileStream<string> blockseq3sNdata = null;
+            LiteFileStream<string> blockseq10mdata = null;
+            LiteFileStream<string> pinstMaxData = null;
+            LiteFileStream<string> sig1U1 = null;
+            LiteFileStream<string> sig2U1 = null;
+            LiteFileStream<string> flagging = null;
             try
             {
                 // Check v1.3 / v1.3P2 or not 
@@ -1408,7 +1408,7 @@ namespace PQA_PC
                 ret[i] = float.NaN;
             }
 
-            using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", rd.DbPath)))
+            using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", rd.DbPath)))
             {
                 // idx is the record index assigned at import, including positions of records
                 // skipped for a bad CRC.
@@ -1484,7 +1484,7 @@ namespace PQA_PC
             List<float> ret = new List<float>();
             try
             {
-                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", dbpath)))
+                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", dbpath)))
                 {
                     using (var stream = db.FileStorage.OpenRead("inp_pinst_max_u1"))
                     {
@@ -1510,7 +1510,7 @@ namespace PQA_PC
             List<float> ret = new List<float>();
             try
             {
-                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", dbpath)))
+                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", dbpath)))
                 {
                     using (var stream = db.FileStorage.OpenRead("inp_harm_5th"))
                     {
@@ -1536,7 +1536,7 @@ namespace PQA_PC
             List<float> ret = new List<float>();
             try
             {
-                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", dbpath)))
+                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", dbpath)))
                 {
                     using (var stream = db.FileStorage.OpenRead("inp_intharm_5th"))
                     {
@@ -1562,7 +1562,7 @@ namespace PQA_PC
             List<float> ret = new List<float>();
             try
             {
-                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", dbpath)))
+                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", dbpath)))
                 {
                     using (var stream = db.FileStorage.OpenRead("inp_sig1_u1"))
                     {
@@ -1588,7 +1588,7 @@ namespace PQA_PC
             List<float> ret = new List<float>();
             try
             {
-                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", dbpath)))
+                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", dbpath)))
                 {
                     using (var stream = db.FileStorage.OpenRead("inp_sig2_u1"))
                     {
@@ -1614,7 +1614,7 @@ namespace PQA_PC
             List<uint> ret = new List<uint>();
             try
             {
-                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};Mode=ReadOnly", dbpath)))
+                using (LiteDatabase db = new LiteDatabase(string.Format(@"Filename={0};ReadOnly=true", dbpath)))
                 {
                     using (var stream = db.FileStorage.OpenRead("inp_flagging"))
                     {

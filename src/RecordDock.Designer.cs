@@ -172,6 +172,8 @@ namespace PQA_PC
             IsBlank = isBlank;
 
             InitializeComponent();
+            toolStrip1.Items.Add(new ToolStripButton(Resources.CreateReport_Home, Resources.HOME28, toolStripButtonHome_Click) { DisplayStyle = ToolStripItemDisplayStyle.Image, ImageScaling = ToolStripItemImageScaling.None });
+            toolStrip1.Items.Add(new ToolStripButton(Resources.RecordDock_AddTrend, Resources.Trend, toolStripButtonCursor_Click) { DisplayStyle = ToolStripItemDisplayStyle.Image, ImageScaling = ToolStripItemImageScaling.None });
             dockPanel1.DocumentStyle = DocumentStyle.DockingSdi;
             SelectedSeries = new ObservableCollection<ChartSeries>();
             SelectedSeries.CollectionChanged += SelectedSeriesChanged;
@@ -762,6 +764,7 @@ namespace PQA_PC
         private void InitializeComponent()
         {
             dockPanel1 = new DockPanel();
+            dockPanel1.Theme = new VS2015LightTheme();
             toolStrip1 = new ToolStrip();
             SuspendLayout();
             // 

@@ -314,7 +314,7 @@ namespace PQA_PC
                 // The database is opened here only for the attachments and is disposed before the
                 // ExtractFileData4 calls below, which open the same file by its path. Keep that
                 // order, so the file is not held open twice.
-                using (LiteDatabase dbe = new LiteDatabase("Filename=" + ServerDbPath + ";Mode=Shared"))
+                using (LiteDatabase dbe = new LiteDatabase("Filename=" + ServerDbPath + ";Connection=shared"))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 

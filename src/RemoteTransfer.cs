@@ -66,7 +66,7 @@ namespace PQA_PC
                         foreach (var fileBif in filesBif)
                         {
                             var bmpPath = Path.ChangeExtension(fileBif, ".BMP");
-                            FileInfo fileBIN = new FileInfo(Path.ChangeExtension(fileBif, ".bIN"));
+                            FileInfo fileBIN = new FileInfo(Path.ChangeExtension(fileBif, ".BIN"));
                             FileInfo fileBMP = new FileInfo(bmpPath);
                             FileInfo fileBIF = new FileInfo(fileBif);
 
@@ -74,7 +74,7 @@ namespace PQA_PC
                             // exist. An incomplete set is skipped without notice.
                             if (fileBIN.Exists && fileBMP.Exists && fileBIF.Exists)
                             {
-                                await SnapshotListDock.ImportSanpshotSd(fileBIN, fileBMP, fileBIF, progress, cancellationToken);
+                                await SnapshotListDock.ImportSanpshotSd(new object[] { fileBIN, fileBMP, fileBIF }, progress, cancellationToken);
                             }
                         }
                         // Unticking each item right after its import means that, if a later item

@@ -6,16 +6,15 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Windows.Forms;
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Threading;
 using Color = System.Drawing.Color;
 
-using w = MigraDoc.DocumentObjectModel;
-using pdf = MigraDoc.Rendering;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering.Internals;
+using w = MigraDocCore.DocumentObjectModel;
+using pdf = MigraDocCore.Rendering;
+using MigraDocCore.DocumentObjectModel.Tables;
 
 
 namespace PQA_PC
@@ -126,7 +125,7 @@ namespace PQA_PC
                 var xd = new XmlDocument();
                 // The database is opened read-only, so report generation never writes to the
                 // record database.
-                using (var database = new LiteDatabase("Filename=" + _recordDock.RecordData.DbPath + ";Mode=ReadOnly"))
+                using (var database = new LiteDatabase("Filename=" + _recordDock.RecordData.DbPath + ";ReadOnly=true"))
                     if (database.FileStorage.Exists("client.xml"))
                         using (var stream = database.FileStorage.OpenRead("client.xml"))
                         {
@@ -395,7 +394,7 @@ namespace PQA_PC
             {
                 // Only events in the OUT state are counted, so each event is counted once, at its
                 // end.
-                if (recInfo.InOut != InOutState.OUT)
+                if (recInfo.InOut != LogEventInOut.Out)
                     continue;
 
                 // This is TimeSpan.Milliseconds, the 0–999 millisecond component, not the total

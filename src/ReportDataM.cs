@@ -1,5 +1,4 @@
 using ClosedXML.Excel;
-using DataGridViewAutoFilter;
 using System.Collections.Generic;
 using LiteDB;
 using System.IO;
@@ -176,7 +175,7 @@ namespace PQA_PC
 
 						for (var h = 0; h < 26; h++)
 						{
-							using (LiteDatabase db = new LiteDatabase($"Filename={dbPathForSave};Mode=ReadOnly"))
+							using (LiteDatabase db = new LiteDatabase($"Filename={dbPathForSave};ReadOnly=true"))
 							{
 								if (!db.FileStorage.Exists(serName.ToString()))
 								{
@@ -241,7 +240,7 @@ namespace PQA_PC
 						for (int ih = 0; ih < 26; ih++)
 						{
 							// Check if series exists for this IntHarm component
-							using (LiteDatabase db = new LiteDatabase($"Filename={dbPathForSave};Mode=ReadOnly"))
+							using (LiteDatabase db = new LiteDatabase($"Filename={dbPathForSave};ReadOnly=true"))
 							{
 								if (!db.FileStorage.Exists(intSerName.ToString()))
 								{
@@ -272,7 +271,7 @@ namespace PQA_PC
 				progress.Report(((PQA_PC.Properties.Resources.ReportDalleno_PreparingDocumentContentEvent ?? ""), -2, null, -1));
 				foreach (var evt in _recordDock.RecordData.RecEvents)
 				{
-					if (evt.InOut == LogEvent.EventInOut.IN)
+					if (evt.InOut == LogEventInOut.In)
 					{
 						// Duration in milliseconds, used for all the interval bins below.
 						int period = evt.Period.Milliseconds;
@@ -449,8 +448,8 @@ namespace PQA_PC
 					// Millimetres are turned into points and then into pixels at 96 dpi. The cast
 					// applies to the point value before the multiply, so 262 mm ≈ 742.7 pt becomes
 					// 742 × 4/3 = 989 px.
-					bmpWidth = (int)MigraDoc.DocumentObjectModel.Unit.FromMillimeter(width).Point * 4 / 3;
-					bmpHeight = (int)MigraDoc.DocumentObjectModel.Unit.FromMillimeter(height).Point * 4 / 3;
+					bmpWidth = (int)MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(width).Point * 4 / 3;
+					bmpHeight = (int)MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(height).Point * 4 / 3;
 					trendChart.Width = bmpWidth;
 					trendChart.Height = bmpHeight;
 

@@ -32,9 +32,9 @@ namespace PQA_PC
 
             // Record database is opened read-only and the raw bin file is read from its file
             // storage into the record's snapshot.
-            using (LiteDB.LiteDatabase ldb = new LiteDB.LiteDatabase("Filename=" + recordData.DbPath + ";Mode=ReadOnly"))
+            using (LiteDB.LiteDatabase ldb = new LiteDB.LiteDatabase("Filename=" + recordData.DbPath + ";ReadOnly=true"))
             {
-                using (LiteDB.LiteFileStream stream = ldb.FileStorage.OpenRead("bin"))
+                using (LiteDB.LiteFileStream<string> stream = ldb.FileStorage.OpenRead("bin"))
                     if (Snapshot.ReadSnapshotBin(stream, Bc) != 0)
                         return;
             }
@@ -130,6 +130,7 @@ namespace PQA_PC
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SnapshotDock));
             this.dockPanel1 = new WeifenLuo.WinFormsUI.Docking.DockPanel();
+            this.dockPanel1.Theme = new WeifenLuo.WinFormsUI.Docking.VS2015LightTheme();
             this.toolStrip1 = new System.Windows.Forms.ToolStrip();
             this.toolStripButton1 = new System.Windows.Forms.ToolStripButton();
             this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();

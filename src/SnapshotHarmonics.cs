@@ -1277,7 +1277,7 @@ namespace PQA_PC
             DataGridViewCellFormattingEventArgs e
         )
         {
-            string columnName = dataGridView1.Columns[e.ColumnIndex].Name;
+            string columnName = dataGridView1.Columns[e.ColumnIndex].DataPropertyName;
 
             //숫자가 아닌경우 스킵
             if ((e.Value is float) == false)

@@ -346,10 +346,9 @@ namespace PQA_PC
 
 
             FileInfo fiBif = new FileInfo(bif);
-            // Windows paths are case-insensitive, so upper-case extensions still find lower-case
-            // files.
-            FileInfo fiBmp = new FileInfo(Path.ChangeExtension(bif, ".BMP"));
-            FileInfo fiBin = new FileInfo(Path.ChangeExtension(bif, ".BIN"));
+            // Imported trios have lower-case extensions (see ImportSanpshotSd).
+            FileInfo fiBmp = new FileInfo(Path.ChangeExtension(bif, ".bmp"));
+            FileInfo fiBin = new FileInfo(Path.ChangeExtension(bif, ".bin"));
 
             if (fiBmp.Exists && fiBin.Exists && fiBif.Exists)
             {
@@ -489,7 +488,7 @@ namespace PQA_PC
             string nameWithoutExt = Path.GetFileNameWithoutExtension(fileBifSource.Name);
             // All three targets share one suffix, so an imported set keeps a common stem that the
             // local list and the open code can pair by extension.
-            var targetFiles = GetUniqueTargetFiles(localPath, nameWithoutExt, new[] { fileBifSource.Extension, fileBmpSource.Extension, fileBinSource.Extension });
+            var targetFiles = GetUniqueTargetFiles(localPath, nameWithoutExt, new[] { fileBifSource.Extension, fileBmpSource.Extension, fileBinSource.Extension }.Select(ext => ext.ToLowerInvariant()).ToArray());
 
             var sourceFiles = new[] { fileBifSource, fileBmpSource, fileBinSource };
             // Sizes are read before copying and are the denominator for all byte-level progress.

@@ -103,7 +103,7 @@ namespace PQA_PC {
         // A resolution of 0.01 gives vv = -2 and rounds to two decimals; 10 gives vv = 1 and
         // rounds to the nearest ten; 0.05 gives log10 ≈ -1.3, which becomes -1, so one decimal.
         var vv = (int)Math.Log10(Value.ValueGuiResolution(
-         j <= 4 ? ChartSeries.VoltPri : ChartSeries.AmpsPri, setting, true));
+         j < 4 ? ChartSeries.VoltPri : ChartSeries.AmpsPri, setting, true));
         if (vv <= 0) {
           foreach (var pt in snd.Wave[j]) timev.Add((float)Math.Round(pt, vv * -1));
         }

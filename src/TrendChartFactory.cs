@@ -10,7 +10,7 @@ namespace PQA_PC
         /// <summary>
         /// 创建趋势图控件
         /// </summary>
-        public static UserControl CreateTrendChart(RecordDock recordDock, LogTrend logTrend, bool logChart = false)
+        public static UserControl CreateTrendChart(RecordDock recordDock, LogTrend logTrend = null, bool logChart = false)
         {
             var trendPlot = new TrendPlotControl(recordDock, logTrend, logChart);
             // Docked to the top with a fixed 150-pixel height.

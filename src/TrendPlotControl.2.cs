@@ -4,7 +4,6 @@ using ScottPlot.Plottables;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
-using Utils = LantaRia.Utils;
 using static PQA_PC.TrendPlotControl;
 
 namespace PQA_PC{

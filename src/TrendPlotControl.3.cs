@@ -582,7 +582,7 @@ namespace PQA_PC
         public void RefreshChart()
         {
             // 检查是否需要分组显示
-            if (_currentGroupingMode != LogTrend.GroupingMode.NoGrouping && SupportsGrouping())
+            if (_currentGroupingMode != LogTrend.GroupingMode.None && SupportsGrouping())
             {
                 RefreshChartWithGrouping();
             }
@@ -752,7 +752,7 @@ namespace PQA_PC
         /// <summary>
         /// 高性能优化的数据准备方法
         /// </summary>
-        private (double[] xData, double[] yData, bool isValid) PrepareSeriesDataOptimized(ChartSeries series, uint resampleSec)
+        private (double[] xData, double[] yData, bool isValid) PrepareSeriesDataOptimized(ChartSeries series, uint resampleSec = 0)
         {
             try
             {

@@ -381,7 +381,7 @@ namespace PQA_PC
 
         }
 
-        public void ChartSizeRefresh(bool showXLabel, bool isForPrint = false)
+        public void ChartSizeRefresh(bool showXLabel = true, bool isForPrint = false)
         {
             try
             {

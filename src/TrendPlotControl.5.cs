@@ -349,13 +349,14 @@ namespace PQA_PC
         }
 
         /// <summary>
-        /// Calculates the Y-axis range based on all available data from the seriesDatas
+        /// Calculates the Y-axis range from the data of all series that lies within the current X range
         /// </summary>
-        private (double min, double max)? CalculateDataYRange()
+        private (double min, double max)? CalculateVisibleDataYRange()
         {
             try
             {
                 var allValues = new List<double>();
+                var xRange = _formsPlot.Plot.Axes.GetLimits();
 
                 // Collect values from all series except LogEvent
                 foreach (var kvp in _seriesPlottables)
@@ -367,10 +368,10 @@ namespace PQA_PC
 
                     try
                     {
-                        var (_, yData, isValid) = PrepareSeriesDataOptimized(seriesType);
+                        var (xData, yData, isValid) = PrepareSeriesDataOptimized(seriesType);
                         if (isValid && yData.Length > 0)
                         {
-                            allValues.AddRange(yData);
+                            allValues.AddRange(yData.Where((y, i) => xData[i] >= xRange.Left && xData[i] <= xRange.Right));
                         }
                     }
                     catch (Exception)

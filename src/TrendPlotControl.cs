@@ -3,6 +3,7 @@ using ScottPlot;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using Color = System.Drawing.Color;
 using System.Windows.Forms;
 
 namespace PQA_PC

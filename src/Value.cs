@@ -401,8 +401,8 @@ namespace PQA_PC
                 case ConnMode._3P4W:
                 case ConnMode._3P4WHL:
                     // Four-wire modes accept two MeterCh ranges. This depends on the enum order
-                    // placing the wanted channels inside U1..Q4 and IN..PAH4.
-                    if ((ch >= MeterCh.U1 && ch <= MeterCh.Q4) || (ch >= MeterCh.IN && ch <= MeterCh.PAH4))
+                    // placing the wanted channels inside U1..Q3 and IN..IUNB0.
+                    if ((ch >= MeterCh.U1 && ch <= MeterCh.Q3) || (ch >= MeterCh.IN && ch <= MeterCh.IUNB0))
                     { return true; }
                     return false;
 

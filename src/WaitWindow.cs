@@ -320,3 +320,40 @@ namespace PQA_PC
         private delegate T FunctionInvoker<T>();
     }
 }
+
+namespace PQA_PC
+{
+    /// <summary>
+    /// Runs a worker method while WaitWindowGui is shown modally, and returns the worker's Result.
+    /// The worker reports through e.Window.Message; an exception it throws is rethrown here.
+    /// </summary>
+    public class WaitWindow
+    {
+        public delegate void MethodInvoker<T>(T arg);
+
+        internal List<object> Args;
+        internal EventHandler<WaitWindowEventArgs> WorkerMethod;
+        private WaitWindowGui _gui;
+
+        public static object Show(EventHandler<WaitWindowEventArgs> workerMethod, string message, params object[] args)
+        {
+            var window = new WaitWindow { WorkerMethod = workerMethod, Args = new List<object>(args) };
+            using (window._gui = new WaitWindowGui(window))
+            {
+                window._gui.SetMessage(message);
+                window._gui.ShowDialog();
+                if (window._gui.Error != null) throw window._gui.Error;
+                return window._gui.Result;
+            }
+        }
+
+        public string Message
+        {
+            set
+            {
+                if (_gui.InvokeRequired) _gui.Invoke(new MethodInvoker<string>(_gui.SetMessage), value);
+                else _gui.SetMessage(value);
+            }
+        }
+    }
+}

@@ -122,7 +122,7 @@ namespace PQA_PC
 
             // The header must be read first, since its version and wiring mode decide which input
             // format list applies.
-            using (var db = new LiteDatabase("Filename=" + DbPath + ";Mode=ReadOnly"))
+            using (var db = new LiteDatabase("Filename=" + DbPath + ";ReadOnly=true"))
             {
                 using (var itemFile = db.FileStorage.OpenRead("inp_header"))
                 {
@@ -271,7 +271,7 @@ namespace PQA_PC
             // Reopened in shared (writable) mode because the steps below delete series files from
             // the recording; the first pass is read-only so that a failure while reading leaves
             // the file untouched.
-            using (var db = new LiteDatabase("Filename=" + DbPath + ";Mode=Shared"))
+            using (var db = new LiteDatabase("Filename=" + DbPath + ";Connection=shared"))
             {
                 // Only input, harmonic and interharmonic series are checked for removal. LogEvent
                 // and the signal series added to DispSeries are never pruned.

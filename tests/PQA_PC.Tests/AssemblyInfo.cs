@@ -1,0 +1,2 @@
+// WinForms tests under Mono crash when test classes run in parallel.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
