@@ -22,7 +22,7 @@ namespace PQA_PC
             AddButton(Resources.IconMenu_Chart, Resources.ico_chart, (s, e) => ShowList(Program.MainForm.LogListDock));
             AddButton(Resources.IconMenu_ViewSnapshot, Resources.ico_snapshot, (s, e) => ShowList(Program.MainForm.SnapshotListDock));
             // The transfer row starts on a new line, headed by a label.
-            flowLayoutPanel1.SetFlowBreak(AddButton(Resources.IconMenu_Report, Resources.ico_report, (s, e) => Program.MainForm.OpenReportPage()), true);
+            flowLayoutPanel1.SetFlowBreak(AddButton(Resources.IconMenu_Report, Resources.ico_report, (s, e) => CreateReport.Open(Program.MainForm.dockPanel1, Program.MainForm.RecordDock)), true);
             flowLayoutPanel1.Controls.Add(new Label
             {
                 Text = Resources.IconMenu_TransferData,

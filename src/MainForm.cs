@@ -65,13 +65,6 @@ namespace PQA_PC
             }));
         }
 
-        /// <summary>
-        /// Opens the measurement report page (home page "Report" button).
-        /// </summary>
-        public void OpenReportPage()
-        {
-        }
-
         private void InitializeComponent()
         {
             dockPanel1 = new DockPanel();

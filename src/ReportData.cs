@@ -126,8 +126,8 @@ namespace PQA_PC
                 // The database is opened read-only, so report generation never writes to the
                 // record database.
                 using (var database = new LiteDatabase("Filename=" + _recordDock.RecordData.DbPath + ";ReadOnly=true"))
-                    if (database.FileStorage.Exists("client.xml"))
-                        using (var stream = database.FileStorage.OpenRead("client.xml"))
+                    if (database.FileStorage.Exists("xml"))
+                        using (var stream = database.FileStorage.OpenRead("xml"))
                         {
                             xd.Load(stream);
 
