@@ -320,7 +320,7 @@ namespace PQA_PC
             // Each row takes a translated name, a tag and 15 values in grid column order, L1 to
             // L3, LN and Total as min, avg, max. NaN marks a cell with no value.
             Vals.Clear();
-            Vals.Add(new PowerParameterRec(Properties.Resources.LogCursor_GetDataGridVals_Frequency, "Frequency", vals[0], vals[1], vals[2], float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN));
+            Vals.Add(new PowerParameterRec(Properties.Resources.LogCursor_GetDataGridVals_Frequency, "Frequency", vals[0], vals[2], vals[1], float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN));
 
             // Each triple in the log is passed with its second and third entries swapped, e.g. 6,
             // 8, 7 here. The log's triple order differs from the grid's min, avg, max order, so
@@ -358,7 +358,7 @@ namespace PQA_PC
 
             Vals.Add(new PowerParameterRec(Properties.Resources.LogCursor_GetDataGridVals_DPF, "DPF", vals[228], vals[230], vals[229], vals[231], vals[233], vals[232], vals[234], vals[236], vals[235], float.NaN, float.NaN, float.NaN, vals[237], vals[239], vals[238]));
 
-            Vals.Add(new PowerParameterRec(Properties.Resources.LogCursor_GetDataGridVals_Frequency_10s, "Frequency 10s", vals[3], vals[4], vals[5], float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN));
+            Vals.Add(new PowerParameterRec(Properties.Resources.LogCursor_GetDataGridVals_Frequency_10s, "Frequency 10s", vals[3], vals[5], vals[4], float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN));
             Vals.Add(new PowerParameterRec(Properties.Resources.LogCursor_GetDataGridVals_KF, "KF", vals[240], vals[242], vals[241], vals[243], vals[245], vals[244], vals[246], vals[248], vals[247], float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN));
 
             Vals.Add(new PowerParameterRec(Properties.Resources.LogCursor_GetDataGridVals_V_THD_r, "V THD-r", vals[99], vals[101], vals[100], vals[102], vals[104], vals[103], vals[105], vals[107], vals[106], float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN));

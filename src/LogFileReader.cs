@@ -792,9 +792,8 @@ namespace PQA_PC
             }
             int errcnt = 0;
 
-            // Temp files go in the database directory. dbpath must contain a backslash, otherwise
-            // LastIndexOf returns -1 and Substring throws.
-            string path2 = dbpath.Substring(0, dbpath.LastIndexOf(@"\"));
+            // Temp files go in the database directory.
+            string path2 = Path.GetDirectoryName(dbpath);
             FileStream[] fss = null;
             BinaryWriter[] bws = null;
             LiteDatabase db = null;
@@ -857,7 +856,7 @@ namespace PQA_PC
                     bws[i] = new BinaryWriter(fss[i]);
                 }
 
-                db = new LiteDatabase(string.Format(@"Filename={0};Mode=Exclusive", dbpath));
+                db = LiteDbFile.Open(dbpath);
                 // Time data Store
                 timedata = db.FileStorage.OpenWrite(path.Substring(path.Length - 3, 3).ToLower() + "_time", path.Substring(path.Length - 3, 3).ToLower() + "_time");
                 // v1.3 addtion data

@@ -284,10 +284,8 @@ namespace PQA_PC
 
             cancellationToken.ThrowIfCancellationRequested();
 
-            // The companion files are looked up in the folder of the .inp file. The path must
-            // contain a backslash, and this runs outside the try below, so a failure here is not
-            // turned into an error message.
-            selectedFolder = inpPath.Substring(0, inpPath.LastIndexOf("\\", StringComparison.Ordinal));
+            // The companion files are looked up in the folder of the .inp file.
+            selectedFolder = Path.GetDirectoryName(inpPath);
 
             // Check for existing files and add (..) to the session name if needed
             if (File.Exists(ServerDbPath))
@@ -314,7 +312,7 @@ namespace PQA_PC
                 // The database is opened here only for the attachments and is disposed before the
                 // ExtractFileData4 calls below, which open the same file by its path. Keep that
                 // order, so the file is not held open twice.
-                using (LiteDatabase dbe = new LiteDatabase("Filename=" + ServerDbPath + ";Connection=shared"))
+                using (LiteDatabase dbe = LiteDbFile.Open(ServerDbPath))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 

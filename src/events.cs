@@ -271,7 +271,7 @@ namespace PQA_PC
             // Reopened in shared (writable) mode because the steps below delete series files from
             // the recording; the first pass is read-only so that a failure while reading leaves
             // the file untouched.
-            using (var db = new LiteDatabase("Filename=" + DbPath + ";Connection=shared"))
+            using (var db = LiteDbFile.Open(DbPath))
             {
                 // Only input, harmonic and interharmonic series are checked for removal. LogEvent
                 // and the signal series added to DispSeries are never pruned.

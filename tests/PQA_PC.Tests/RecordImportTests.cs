@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using PQA_PC;
 using Xunit;
 
@@ -13,11 +14,12 @@ public class RecordImportTests
 {
     internal static string Card { get { TestEnv.Init(); return Path.Combine(TestEnv.Root, "card"); } }
 
-    /// <summary>Imports with the program's own import and returns the .tpr it wrote.</summary>
+    /// <summary>Imports with the program's own import, off the UI thread as the record list runs it, and
+    /// returns the .tpr it wrote.</summary>
     internal static string Import(RecordGen.Record r)
     {
         TestEnv.Init();
-        var err = RemoteListDock.LogImport(r.Inp).GetAwaiter().GetResult();
+        var err = Task.Run(() => RemoteListDock.LogImport(r.Inp)).GetAwaiter().GetResult();
         Assert.True(err == null, err);
         var tpr = Path.Combine(TestEnv.DataPath, "LOG", r.TprName);
         Assert.True(File.Exists(tpr), tpr);
@@ -78,7 +80,7 @@ public class RecordImportTests
         Assert.Null(LogFileReader.ExtractRecordInfo(RecordGen.Header(r, "INP", false)));
 
         r = RecordGen.Write(Card, Unique("H"), count: 2, headerCrcOk: false, harmonics: false, events: false, snapshot: false, session: Unique("hdr"));
-        var err = RemoteListDock.LogImport(r.Inp).GetAwaiter().GetResult();
+        var err = Task.Run(() => RemoteListDock.LogImport(r.Inp)).GetAwaiter().GetResult();
         Assert.StartsWith(r.Name + ".inp: ", err);
         Assert.False(File.Exists(Path.Combine(TestEnv.DataPath, "LOG", r.TprName)));
     }
@@ -91,7 +93,7 @@ public class RecordImportTests
     public void ImportAcceptsVersionsUpTo104(int major, int minor, bool accepted)
     {
         var r = RecordGen.Write(Card, Unique("V"), count: 4, major: (ushort)major, minor: (ushort)minor, harmonics: false, events: false, session: Unique("ver"));
-        var err = RemoteListDock.LogImport(r.Inp).GetAwaiter().GetResult();
+        var err = Task.Run(() => RemoteListDock.LogImport(r.Inp)).GetAwaiter().GetResult();
         var tpr = Path.Combine(TestEnv.DataPath, "LOG", r.TprName);
         Assert.Equal(accepted, err == null);
         Assert.Equal(accepted, File.Exists(tpr));

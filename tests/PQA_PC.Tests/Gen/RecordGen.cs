@@ -108,14 +108,11 @@ public static class RecordGen
                 var p = new BinaryWriter(new MemoryStream(payload));
                 p.Write(Unix(r.Time(i))); p.Write(0u);
                 foreach (int c in cols) p.Write(r.Value(c, i));
-                if (minor >= 3)
-                {
-                    // start of the interval, interval/block counters, flicker max (v1.4: from the payload end)
-                    uint[] words = { Unix(r.Time(i)) - r.IntervalSec, 0, (uint)i, (uint)i / 10, 0, 0, 0 };
-                    if (minor >= 4) p.Seek(size - 28, SeekOrigin.Begin);
-                    if (minor >= 4) { foreach (var v in Enumerable.Reverse(words)) p.Write(v); }
-                    else { foreach (var v in words) p.Write(v); p.Write(0.5f); }
-                }
+                // interval start (s, ms), interval and block counters: v1.3 after the values (then the
+                // flicker max), v1.4 counted back from the payload end
+                uint[] words = { Unix(r.Time(i)) - r.IntervalSec, 0, (uint)i, (uint)i / 10, 0, 0, 0 };
+                if (minor == 3) { foreach (var v in words) p.Write(v); p.Write(0.5f); }
+                if (minor >= 4) { p.Seek(size - 28, SeekOrigin.Begin); foreach (var v in Enumerable.Reverse(words)) p.Write(v); }
                 w.Write(payload);
                 w.Write(Crc(payload) ^ (r.BadCrc.Contains(i) && path.EndsWith(".inp") ? 1u : 0u));
             }
