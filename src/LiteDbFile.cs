@@ -11,9 +11,9 @@ namespace PQA_PC
     public class LiteDbFile : LiteDatabase
     {
         private readonly Stream _data;
-        private readonly Stream _log;
+        private readonly FileStream _log;
 
-        private LiteDbFile(Stream data, Stream log) : base(data, null, log)
+        private LiteDbFile(Stream data, FileStream log) : base(data, null, log)
         {
             _data = data;
             _log = log;
@@ -25,7 +25,7 @@ namespace PQA_PC
             return new LiteDbFile(OpenStream(path), OpenStream(log));
         }
 
-        private static Stream OpenStream(string path) => new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+        private static FileStream OpenStream(string path) => new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
 
         protected override void Dispose(bool disposing)
         {
@@ -33,6 +33,8 @@ namespace PQA_PC
             if (!disposing) return;
             _data.Dispose();
             _log.Dispose();
+            // Like LiteDB's own file mode, leave no empty log file behind.
+            if (new FileInfo(_log.Name).Length == 0) File.Delete(_log.Name);
         }
     }
 }

@@ -74,6 +74,7 @@ namespace PQA_PC
             // 
             dockPanel1.Dock = DockStyle.Fill;
             dockPanel1.DocumentStyle = DocumentStyle.DockingWindow;
+            dockPanel1.DockLeftPortion = 440;
             dockPanel1.Name = "dockPanel1";
             dockPanel1.Theme = new WeifenLuo.WinFormsUI.Docking.VS2015LightTheme();
             // 
