@@ -28,6 +28,8 @@ namespace PQA_PC
         /// </summary>
         public static void Open(DockPanel dockPanel, RecordDock recordDock)
         {
+            // A record opened from the record list is not kept in MainForm.RecordDock: the latest record window is taken then.
+            if (recordDock == null || recordDock.IsDisposed) recordDock = dockPanel.Contents.OfType<RecordDock>().LastOrDefault();
             if (recordDock == null || recordDock.IsDisposed)
             {
                 MessageBox.Show("Open a record first.");

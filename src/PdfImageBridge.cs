@@ -33,9 +33,9 @@ namespace PQA_PC
 
         private static ImageSource.IImageSource FromString(string image)
         {
-            if (!image.StartsWith("base64:")) return ImageSource.FromFile(image, null);
+            if (!image.StartsWith("base64:")) return ImageSource.FromFile(image);
             var bytes = Convert.FromBase64String(image.Substring("base64:".Length));
-            return ImageSource.FromBinary("image" + System.Threading.Interlocked.Increment(ref _imageCount), () => bytes, null);
+            return ImageSource.FromBinary("image" + System.Threading.Interlocked.Increment(ref _imageCount), () => bytes);
         }
 
         private class InstalledFontResolver : FontResolver

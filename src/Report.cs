@@ -322,7 +322,7 @@ namespace PQA_PC
                 Report_ReportWorkerMethod_Pass);
             resultRow.Cells[1].Format.Font.Color = (!reportData.FreqPass100
                                                     || !reportData.FreqPass99_5)
-                ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+                ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             resultRow = resultTable.AddRow();
             resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Supply_Voltage_Variations_);
@@ -331,21 +331,21 @@ namespace PQA_PC
                 Report_ReportWorkerMethod_Fail :
                 Report_ReportWorkerMethod_Pass);
             resultRow.Cells[1].Format.Font.Color = (!reportData.VPass100 || !reportData.VPass95)
-                ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+                ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             resultRow = resultTable.AddRow();
             resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Flicker_Severity_);
             resultRow.Cells[1].AddParagraph((!reportData.PltPass) ?
                 Report_ReportWorkerMethod_Fail :
                 Report_ReportWorkerMethod_Pass);
-            resultRow.Cells[1].Format.Font.Color = (!reportData.PltPass) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+            resultRow.Cells[1].Format.Font.Color = (!reportData.PltPass) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             resultRow = resultTable.AddRow();
             resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Valtage_Unbalnce_);
             resultRow.Cells[1].AddParagraph((!reportData.UunbPass) ?
                 Report_ReportWorkerMethod_Fail :
                 Report_ReportWorkerMethod_Pass);
-            resultRow.Cells[1].Format.Font.Color = (!reportData.UunbPass) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+            resultRow.Cells[1].Format.Font.Color = (!reportData.UunbPass) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             resultRow = resultTable.AddRow();
             resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Harmonic_Voltage_);
@@ -356,7 +356,7 @@ namespace PQA_PC
                 resultRow.Cells[1].AddParagraph((!reportData.HarmPassAll) ?
                     Report_ReportWorkerMethod_Fail :
                     Report_ReportWorkerMethod_Pass);
-                resultRow.Cells[1].Format.Font.Color = (!reportData.HarmPassAll) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+                resultRow.Cells[1].Format.Font.Color = (!reportData.HarmPassAll) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
             }
             else
             {
@@ -514,8 +514,8 @@ namespace PQA_PC
                 ? Report_ReportWorkerMethod_Fail
                 : Report_ReportWorkerMethod_Pass);
             resultRow.Cells[4].Format.Font.Color = (!reportData.VPass95)
-                ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c")
-                : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+                ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c")
+                : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             resultRow = resVoltageTable.AddRow();
             resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod__100__of_week__
@@ -533,8 +533,8 @@ namespace PQA_PC
                 ? Report_ReportWorkerMethod_Fail
                 : Report_ReportWorkerMethod_Pass);
             resultRow.Cells[4].Format.Font.Color = (!reportData.VPass100)
-                ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c")
-                : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+                ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c")
+                : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             section.AddParagraph("");
 
@@ -627,7 +627,7 @@ namespace PQA_PC
             resultRow.Cells[2].AddParagraph(reportData.PltL2.ToString("#0.00"));
             resultRow.Cells[3].AddParagraph(reportData.PltL3.ToString("#0.00"));
             resultRow.Cells[4].AddParagraph((!reportData.PltPass) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-            resultRow.Cells[4].Format.Font.Color = (!reportData.PltPass) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+            resultRow.Cells[4].Format.Font.Color = (!reportData.PltPass) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             section.AddParagraph("");
             var image7 = section.AddImage(reportData.ImgPlt1);
@@ -711,13 +711,13 @@ namespace PQA_PC
             resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod__99_5__of_week__ + reportData.FreqLimit99_5Min.ToString("#0.00") + " Hz - " + reportData.FreqLimit99_5Max.ToString("#0.00") + " Hz");
             resultRow.Cells[1].AddParagraph(reportData.Freq00_5.ToString("#0.00") + " Hz ~ " + reportData.Freq99_5.ToString("#0.00") + " Hz");
             resultRow.Cells[2].AddParagraph((!reportData.FreqPass99_5) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass); ;
-            resultRow.Cells[2].Format.Font.Color = (!reportData.FreqPass99_5) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+            resultRow.Cells[2].Format.Font.Color = (!reportData.FreqPass99_5) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             resultRow = resFreqTable.AddRow();
             resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod__100__of_week__ + reportData.FreqLimit100Min.ToString("#0.00") + " Hz - " + reportData.FreqLimit100Max.ToString("#0.00") + " Hz");
             resultRow.Cells[1].AddParagraph(reportData.FreqMin.ToString("#0.00") + " Hz ~ " + reportData.FreqMax.ToString("#0.00") + " Hz");
             resultRow.Cells[2].AddParagraph((!reportData.FreqPass100) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass); ;
-            resultRow.Cells[2].Format.Font.Color = (!reportData.FreqPass100) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+            resultRow.Cells[2].Format.Font.Color = (!reportData.FreqPass100) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             section.AddParagraph("");
             var image4 = section.AddImage(reportData.ImgFreq);
@@ -787,7 +787,7 @@ namespace PQA_PC
             // The unbalance figure is printed as a bare number with two decimals.
             resultRow.Cells[1].AddParagraph(reportData.Uunb.ToString("#0.00"));
             resultRow.Cells[2].AddParagraph((!reportData.UunbPass) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass); ;
-            resultRow.Cells[2].Format.Font.Color = (!reportData.UunbPass) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+            resultRow.Cells[2].Format.Font.Color = (!reportData.UunbPass) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             section.AddParagraph("");
             var image10 = section.AddImage(reportData.ImgUunb);
@@ -941,7 +941,7 @@ namespace PQA_PC
                         // U2, 2 for U3.
                         harmOrderTable.Rows[row].Cells[2].AddParagraph(reportData.HarmPer[0, order].ToString("0.00") + "%");
                         harmOrderTable.Rows[row].Cells[3].AddParagraph((!reportData.HarmPass[0, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                        harmOrderTable.Rows[row].Cells[3].Format.Font.Color = (!reportData.HarmPass[0, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+                        harmOrderTable.Rows[row].Cells[3].Format.Font.Color = (!reportData.HarmPass[0, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                         row++;
                     }
                 }
@@ -955,7 +955,7 @@ namespace PQA_PC
                     harmOrderTable.Rows[row].Cells[5].AddParagraph(reportData.HarmLimit[order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[6].AddParagraph(reportData.HarmPer[0, order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[7].AddParagraph((!reportData.HarmPass[0, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                    harmOrderTable.Rows[row].Cells[7].Format.Font.Color = (!reportData.HarmPass[0, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+                    harmOrderTable.Rows[row].Cells[7].Format.Font.Color = (!reportData.HarmPass[0, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                     row++;
                 }
 
@@ -969,7 +969,7 @@ namespace PQA_PC
                     harmOrderTable.Rows[row].Cells[9].AddParagraph(reportData.HarmLimit[order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[10].AddParagraph(reportData.HarmPer[0, order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[11].AddParagraph((!reportData.HarmPass[0, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                    harmOrderTable.Rows[row].Cells[11].Format.Font.Color = (!reportData.HarmPass[0, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+                    harmOrderTable.Rows[row].Cells[11].Format.Font.Color = (!reportData.HarmPass[0, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                     row++;
                 }
                 #endregion
@@ -1071,7 +1071,7 @@ namespace PQA_PC
                         // This is the same layout as the U1 table, with phase index 1.
                         harmOrderTable.Rows[row].Cells[2].AddParagraph(reportData.HarmPer[1, order].ToString("0.00") + "%");
                         harmOrderTable.Rows[row].Cells[3].AddParagraph((!reportData.HarmPass[1, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                        harmOrderTable.Rows[row].Cells[3].Format.Font.Color = (!reportData.HarmPass[1, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+                        harmOrderTable.Rows[row].Cells[3].Format.Font.Color = (!reportData.HarmPass[1, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                         row++;
                     }
                 }
@@ -1084,7 +1084,7 @@ namespace PQA_PC
                     harmOrderTable.Rows[row].Cells[5].AddParagraph(reportData.HarmLimit[order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[6].AddParagraph(reportData.HarmPer[1, order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[7].AddParagraph((!reportData.HarmPass[1, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                    harmOrderTable.Rows[row].Cells[7].Format.Font.Color = (!reportData.HarmPass[1, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+                    harmOrderTable.Rows[row].Cells[7].Format.Font.Color = (!reportData.HarmPass[1, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                     row++;
                 }
 
@@ -1096,7 +1096,7 @@ namespace PQA_PC
                     harmOrderTable.Rows[row].Cells[9].AddParagraph(reportData.HarmLimit[order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[10].AddParagraph(reportData.HarmPer[1, order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[11].AddParagraph((!reportData.HarmPass[1, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                    harmOrderTable.Rows[row].Cells[11].Format.Font.Color = (!reportData.HarmPass[1, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+                    harmOrderTable.Rows[row].Cells[11].Format.Font.Color = (!reportData.HarmPass[1, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                     row++;
                 }
 
@@ -1201,7 +1201,7 @@ namespace PQA_PC
                         // This is the same layout, with phase index 2.
                         harmOrderTable.Rows[row].Cells[2].AddParagraph(reportData.HarmPer[2, order].ToString("0.00") + "%");
                         harmOrderTable.Rows[row].Cells[3].AddParagraph((!reportData.HarmPass[2, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                        harmOrderTable.Rows[row].Cells[3].Format.Font.Color = (!reportData.HarmPass[2, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+                        harmOrderTable.Rows[row].Cells[3].Format.Font.Color = (!reportData.HarmPass[2, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                         row++;
                     }
                 }
@@ -1214,7 +1214,7 @@ namespace PQA_PC
                     harmOrderTable.Rows[row].Cells[5].AddParagraph(reportData.HarmLimit[order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[6].AddParagraph(reportData.HarmPer[2, order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[7].AddParagraph((!reportData.HarmPass[2, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                    harmOrderTable.Rows[row].Cells[7].Format.Font.Color = (!reportData.HarmPass[2, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+                    harmOrderTable.Rows[row].Cells[7].Format.Font.Color = (!reportData.HarmPass[2, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                     row++;
                 }
 
@@ -1226,7 +1226,7 @@ namespace PQA_PC
                     harmOrderTable.Rows[row].Cells[9].AddParagraph(reportData.HarmLimit[order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[10].AddParagraph(reportData.HarmPer[2, order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[11].AddParagraph((!reportData.HarmPass[2, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                    harmOrderTable.Rows[row].Cells[11].Format.Font.Color = (!reportData.HarmPass[2, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("#1B5E20");
+                    harmOrderTable.Rows[row].Cells[11].Format.Font.Color = (!reportData.HarmPass[2, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                     row++;
                 }
                 #endregion
@@ -1764,7 +1764,7 @@ namespace PQA_PC
                 {
                     if (reportData.Interrupt[i] > 0)
                     {
-                        processRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c");
+                        processRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
                     }
                 }
                 #endregion
@@ -1891,7 +1891,7 @@ namespace PQA_PC
                 {
                     if (reportData.Dip[i, 0] > 0)
                     {
-                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c");
+                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
                     }
                 }
 
@@ -1907,7 +1907,7 @@ namespace PQA_PC
                 {
                     if (reportData.Dip[i, 1] > 0)
                     {
-                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c");
+                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
                     }
                 }
 
@@ -1923,7 +1923,7 @@ namespace PQA_PC
                 {
                     if (reportData.Dip[i, 2] > 0)
                     {
-                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c");
+                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
                     }
                 }
 
@@ -1939,7 +1939,7 @@ namespace PQA_PC
                 {
                     if (reportData.Dip[i, 3] > 0)
                     {
-                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c");
+                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
                     }
                 }
 
@@ -1955,7 +1955,7 @@ namespace PQA_PC
                 {
                     if (reportData.Dip[i, 4] > 0)
                     {
-                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c");
+                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
                     }
                 }
 
@@ -2064,7 +2064,7 @@ namespace PQA_PC
                 {
                     if (reportData.Swell[i, 0] > 0)
                     {
-                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c");
+                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
                     }
                 }
 
@@ -2078,7 +2078,7 @@ namespace PQA_PC
                 {
                     if (reportData.Swell[i, 1] > 0)
                     {
-                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("#b71c1c");
+                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
                     }
                 }
 

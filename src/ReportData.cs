@@ -219,7 +219,7 @@ namespace PQA_PC
                     // Each order is read at seriesType + j * 3. For a fixed order, the series for
                     // U1, U2 and U3 seem to sit three enum slots apart, so adding j * 3 steps one
                     // order at a time within the same phase.
-                    var data = LogFileReader.GetSeriseData(dbPath, seriesType + j * 3, setting, info);
+                    var data = LogFileReader.GetSeriseData(dbPath, seriesType + j * 3, setting, info, true);
                     if (data.Count == 0)
                     {
                         // A missing order counts as a failure, so HarmPassAll ends up false. The
@@ -270,7 +270,7 @@ namespace PQA_PC
 
                 for (var j = 0; j < 26; j++)
                 {
-                    var data = LogFileReader.GetSeriseData(dbPath, seriesType + j * 3, setting, info);
+                    var data = LogFileReader.GetSeriseData(dbPath, seriesType + j * 3, setting, info, true);
                     if (data.Count == 0)
                         break;
 
@@ -397,10 +397,8 @@ namespace PQA_PC
                 if (recInfo.InOut != LogEventInOut.Out)
                     continue;
 
-                // This is TimeSpan.Milliseconds, the 0–999 millisecond component, not the total
-                // duration. The ≥1000 ms bins and the 2 s interrupt split are therefore never
-                // reached from this value.
-                var duration = recInfo.Period.Milliseconds;
+                // The whole duration in milliseconds picks the duration row.
+                var duration = (int)recInfo.Period.TotalMilliseconds;
                 // Residual or peak voltage is expressed as a percent of the nominal vn, and that
                 // percent picks the dip and swell columns.
                 var percent = recInfo.Worst / vn * 100;

@@ -304,7 +304,7 @@ namespace PQA_PC
                 var seriesColor = color ?? GetNextAvailableColor();
                 _seriesColors[series] = seriesColor;
                 
-                var scottPlotColor = ScottPlot.Color.FromHex(System.Drawing.ColorTranslator.ToHtml(seriesColor));
+                var scottPlotColor = new ScottPlot.Color(seriesColor.R, seriesColor.G, seriesColor.B, seriesColor.A);
                 
                 // 创建初始空数据系列
                 var plottable = _formsPlot.Plot.Add.SignalXY(new double[0], new double[0]);
