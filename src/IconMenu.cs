@@ -35,6 +35,7 @@ namespace PQA_PC
             AddButton("USB", Resources.ico_conn_usb, (s, e) => ShowRemote("usb"));
             AddButton("Bluetooth", Resources.ico_conn_bt, (s, e) => ShowRemote("bt"));
             AddButton("SD", Resources.ico_conn_sd, (s, e) => ShowRemote("sd"));
+            AddButton(Resources.RemoteDock_RemoteDock_실시간, Resources.ico_transfer_data, (s, e) => ShowRealtime());
         }
 
         private Button AddButton(string text, Image image, EventHandler onClick)
@@ -63,6 +64,19 @@ namespace PQA_PC
         private static void ShowRemote(string mode)
         {
             new RemoteListDock(mode).Show(Program.MainForm.dockPanel1, DockState.Document);
+        }
+
+        /// <summary>
+        /// The realtime window (connect, transfer, live meter/harmonics/wave): made once and kept in
+        /// MainForm.RemoteDock, where Comm reports the link status; closing only hides it, and its
+        /// refresh loop idles while hidden.
+        /// </summary>
+        private static void ShowRealtime()
+        {
+            var main = Program.MainForm;
+            if (main.RemoteDock == null || main.RemoteDock.IsDisposed)
+                main.RemoteDock = new RemoteDock { HideOnClose = true };
+            main.RemoteDock.Show(main.dockPanel1, DockState.Document);
         }
 
         private void InitializeComponent()

@@ -192,7 +192,7 @@ namespace PQA_PC
         public void SetStatusText(string s)
         {
             // Callable from any thread; off-UI calls block in Invoke until the label is updated.
-            if (_status.InvokeRequired)
+            if (_status.InvokeRequired && _status.IsHandleCreated)
             {
                 _status.Invoke(new MethodInvoker(() => { _status.Text = s; }));
             }

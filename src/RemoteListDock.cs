@@ -42,7 +42,7 @@ namespace PQA_PC
                 snapshotList.ListChanged += (s, e) =>
                 {
                     // Use Invoke to ensure UI updates happen on the UI thread
-                    if (checkedListBoxSnap.InvokeRequired)
+                    if (checkedListBoxSnap.InvokeRequired && checkedListBoxSnap.IsHandleCreated)
                     {
                         checkedListBoxSnap.Invoke(new Action(() =>
                         {
@@ -72,7 +72,7 @@ namespace PQA_PC
                 logList.ListChanged += (s, e) =>
                 {
                     // Use Invoke to ensure UI updates happen on the UI thread
-                    if (checkedListBoxLog.InvokeRequired)
+                    if (checkedListBoxLog.InvokeRequired && checkedListBoxLog.IsHandleCreated)
                     {
                         checkedListBoxLog.Invoke(new Action(() =>
                         {

@@ -104,7 +104,7 @@ namespace PQA_PC
             // list box's thread before the binding is reset.
             snapshotListSd.ListChanged += (s, e) =>
             {
-                if (listBox1.InvokeRequired)
+                if (listBox1.InvokeRequired && listBox1.IsHandleCreated)
                 {
                     listBox1.Invoke(new Action(() =>
                     {
@@ -120,7 +120,7 @@ namespace PQA_PC
             listBox2.DisplayMember = "Text";
             snapshotListLocal.ListChanged += (s, e) =>
             {
-                if (listBox2.InvokeRequired)
+                if (listBox2.InvokeRequired && listBox2.IsHandleCreated)
                 {
                     listBox2.Invoke(new Action(() =>
                     {

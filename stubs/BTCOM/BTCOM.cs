@@ -206,7 +206,7 @@ namespace BTCOM
             }
         }
 
-        public int BytesToRead => client.Client?.Available ?? 0;   // 0 once closed
+        public int BytesToRead => IsOpen ? client.Client.Available : 0;   // 0 once closed (a closed client keeps its disposed socket)
         public int Read(byte[] buf, int off, int count) => stream.Read(buf, off, count);
         public void Write(byte[] buf, int off, int count) => stream.Write(buf, off, count);
     }

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using PQA_PC;
 using ScottPlot;
 using ScottPlot.DataSources;
 using ScottPlot.Plottables;
-using WeifenLuo.WinFormsUI.Docking;
 using Xunit;
 
 /// <summary>
@@ -83,10 +80,9 @@ public class RecordWindowTests : IClassFixture<RecordWindowFixture>
     public void AddingAPresetBuildsChartsThatHoldItsSeries()
     {
         var trend = Ui.Content<LogTrend>(Dock);
-        var strip = Ui.Get<ToolStrip>(trend, "toolStrip1");
-        var combo = strip.Items.OfType<ToolStripComboBox>().First();
+        var combo = Ui.Get<ToolStrip>(trend, "toolStrip1").Items.OfType<ToolStripComboBox>().First();
         combo.SelectedItem = PQA_PC.Properties.Resources.PRESET_NAMES.Split('|')[11];   // active power
-        strip.Items.Cast<ToolStripItem>().Single(i => i.Text == PQA_PC.Properties.Resources.Add).PerformClick();
+        Ui.Click(trend, "toolStrip1", PQA_PC.Properties.Resources.Add);
         RecordModal.Pump(() => Ui.Charts(trend).Any(c => c.GetSeriesPlottables().ContainsKey(ChartSeries.PSum_Avg)));
         foreach (var row in new[] { new[] { ChartSeries.P1_Max, ChartSeries.P1_Min, ChartSeries.P1_Avg }, new[] { ChartSeries.PSum_Max, ChartSeries.PSum_Min, ChartSeries.PSum_Avg } })
             AssertHolds(Ui.Charts(trend).Single(c => c.GetSeriesPlottables().ContainsKey(row[0])), row);
@@ -135,8 +131,7 @@ public class RecordWindowTests : IClassFixture<RecordWindowFixture>
         File.Delete(csv);
         using (var modal = new RecordModal())
         {
-            Ui.Get<ToolStrip>(Ui.Content<LogCursor>(Dock), "toolStrip1").Items.Cast<ToolStripItem>()
-                .Single(i => i.Text == PQA_PC.Properties.Resources.LogCursor_LogCursor_Load_CSV_Save).PerformClick();
+            Ui.Click(Ui.Content<LogCursor>(Dock), "toolStrip1", PQA_PC.Properties.Resources.LogCursor_LogCursor_Load_CSV_Save);
             Assert.Empty(modal.Messages);
         }
         var rows = File.ReadAllLines(csv).Where(l => l.Trim('\uFEFF') != "").Select(l => l.Trim('\uFEFF').Split(',')).ToList();
@@ -211,70 +206,4 @@ public class RecordWindowTests : IClassFixture<RecordWindowFixture>
         Dock.EndDateTime = Rec.Time(20).AddSeconds(-29);
         Assert.Equal(Rec.Time(20), Dock.EndDateTime);
     }
-}
-
-/// <summary>Reaching into the record window's docks and controls.</summary>
-static class Ui
-{
-    public static IEnumerable<IDockContent> Contents(RecordDock dock) => Get<DockPanel>(dock, "dockPanel1").Contents;
-    public static T Content<T>(RecordDock dock) where T : class => Contents(dock).OfType<T>().FirstOrDefault();
-    public static IEnumerable<TrendPlotControl> Charts(LogTrend trend) => Get<TableLayoutPanel>(trend, "tableLayoutPanel1").Controls.OfType<TrendPlotControl>();
-
-    public static void Mouse(Control c, string method, int x, int y) =>
-        typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
-
-    public static T Get<T>(object o, string field)
-    {
-        for (var t = o.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (f != null) return (T)f.GetValue(o);
-        }
-        throw new MissingFieldException(field);
-    }
-}
-
-/// <summary>
-/// While alive, answers the program's modal windows from a UI-thread timer as a user would: the progress
-/// window gets OK once its work is done, a save dialog keeps its proposed folder and name and gets Save,
-/// a message box is closed and its text kept in Messages.
-/// </summary>
-sealed class RecordModal : IDisposable
-{
-    public readonly List<string> Messages = new List<string>();
-    readonly System.Windows.Forms.Timer _timer = new System.Windows.Forms.Timer { Interval = 50 };
-
-    public RecordModal()
-    {
-        _timer.Tick += (s, e) =>
-        {
-            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
-            {
-                string type = f.GetType().FullName;
-                if (type == "System.Windows.Forms.MessageBox+MessageBoxForm")
-                {
-                    Messages.Add(Ui.Get<string>(f, "msgbox_text"));
-                    f.DialogResult = DialogResult.OK;
-                }
-                else if (type == "System.Windows.Forms.CommonDialog+DialogForm")
-                    ((IButtonControl)f.AcceptButton).PerformClick();
-                else if (f is WaitForm)
-                    All(f).OfType<Button>().FirstOrDefault(b => (b.Tag as string) == "OK")?.PerformClick();
-            }
-        };
-        _timer.Start();
-    }
-
-    static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
-
-    /// <summary>Runs the message loop until the condition holds (at most 30 s, then fails).</summary>
-    public static void Pump(Func<bool> until)
-    {
-        var end = DateTime.Now.AddSeconds(30);
-        do { Application.DoEvents(); Thread.Sleep(10); } while (!until() && DateTime.Now < end);
-        Application.DoEvents();
-        Assert.True(until(), "timed out waiting for the record window");
-    }
-
-    public void Dispose() => _timer.Dispose();
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using PQA_PC;
 using Xunit;
@@ -11,7 +10,7 @@ using Xunit;
 /// <summary>
 /// Snapshot jobs: import and open from the snapshot list, the meter, harmonics and wave views, rename
 /// and delete, and the rules of the .bif/.bin readers. Modal windows (file dialogs, message boxes, the
-/// wait form, the rename box) are answered by <see cref="Modal"/>.
+/// wait form, the rename box) are answered by <see cref="RecordModal"/>.
 /// </summary>
 public class SnapshotTests : IDisposable
 {
@@ -25,7 +24,7 @@ public class SnapshotTests : IDisposable
     public void Dispose()
     {
         foreach (var d in _form.dockPanel1.Contents.OfType<SnapshotDock>().ToList()) d.Close();
-        Pump();
+        RecordModal.Pump();
     }
 
     [Fact]
@@ -81,10 +80,10 @@ public class SnapshotTests : IDisposable
 
         for (int n = 1; n <= 2; n++)
         {
-            using (var modal = new Modal(fileName: t.Bif))
+            using (var modal = new RecordModal(fileName: t.Bif))
             {
-                Click(list, "toolStrip1", browse);
-                Pump();
+                Ui.Click(list, "toolStrip1", browse);
+                RecordModal.Pump();
                 Assert.Empty(modal.Messages);
             }
             string stem = n == 1 ? _stem : _stem + " (2)";   // a second import of the same name gets " (2)"
@@ -94,7 +93,7 @@ public class SnapshotTests : IDisposable
             Assert.NotNull(dock);
             Assert.Contains(dock, _form.dockPanel1.Contents);
             Assert.Equal(t.Spec.SerialNo, dock.Bc.SerialNo);
-            Assert.Equal(Path.Combine(SnapDir, stem + ".bif"), Get<string>(dock, "_bifPath"));
+            Assert.Equal(Path.Combine(SnapDir, stem + ".bif"), Ui.Get<string>(dock, "_bifPath"));
         }
     }
 
@@ -103,7 +102,7 @@ public class SnapshotTests : IDisposable
     {
         Program.Settings["snapshot"]["MeterShowUnit"] = false;
         var t = SnapshotGen.Write(_tmp, _stem);
-        var grid = Get<DataGridView>(View<SnapshotMeter>(Open(t)), "dataGridView1");
+        var grid = Ui.Get<DataGridView>(View<SnapshotMeter>(Open(t)), "dataGridView1");
         var shown = grid.Rows.Cast<DataGridViewRow>().ToDictionary(r => (string)r.Cells[1].Value,
             r => Enumerable.Range(2, 5).Select(c => ((string)r.Cells[c].FormattedValue).Trim()).ToArray());
 
@@ -159,8 +158,8 @@ public class SnapshotTests : IDisposable
         var harm = View<SnapshotHarmonics>(Open(t));
         string csv = Path.Combine(_tmp, "harm.csv");
 
-        using (new Modal(fileName: csv))
-            Get<ToolStripButton>(harm, "toolStripButton2").PerformClick();
+        using (new RecordModal(fileName: csv))
+            Ui.Get<ToolStripButton>(harm, "toolStripButton2").PerformClick();
 
         var lines = File.ReadAllLines(csv).Select(l => l.Split(',')).ToList();
         var col = lines[0].Select((h, i) => (h, i)).ToDictionary(x => x.h, x => x.i);
@@ -213,8 +212,8 @@ public class SnapshotTests : IDisposable
         byte[] bin = File.ReadAllBytes(t.Bin);
 
         Select(list, t.Bif);
-        using (new Modal(rename: renamed))
-            Click(list, "toolStrip2", PQA_PC.Properties.Resources.LogListDock_Rename);
+        using (new RecordModal(rename: renamed))
+            Ui.Click(list, "toolStrip2", PQA_PC.Properties.Resources.LogListDock_Rename);
         foreach (string ext in new[] { ".bif", ".bin", ".bmp" })
         {
             Assert.False(File.Exists(Path.Combine(SnapDir, _stem + ext)), _stem + ext);
@@ -223,9 +222,9 @@ public class SnapshotTests : IDisposable
         Assert.Equal(bin, File.ReadAllBytes(Path.Combine(SnapDir, renamed + ".bin")));
 
         Select(list, Path.Combine(SnapDir, renamed + ".bif"));
-        using (var modal = new Modal(answer: DialogResult.Yes))
+        using (var modal = new RecordModal(answer: DialogResult.Yes))
         {
-            Click(list, "toolStrip2", PQA_PC.Properties.Resources.LogListDock_LogListDock_Delete);
+            Ui.Click(list, "toolStrip2", PQA_PC.Properties.Resources.LogListDock_LogListDock_Delete);
             Assert.Equal(new[] { PQA_PC.Properties.Resources.LogListDock_button3_Click_Are_you_sure_you_want_to_delete_ }, modal.Messages);
         }
         Assert.Empty(Directory.GetFiles(SnapDir, renamed + ".*"));
@@ -263,7 +262,7 @@ public class SnapshotTests : IDisposable
         list.RefreshLocalList();
         Assert.DoesNotContain(_form.comm.SnapshotListLocal, i => (string)i.Tag == t.Bif);
 
-        using (var modal = new Modal())
+        using (var modal = new RecordModal())
         {
             list.OpenSnapshotLocal(t.Bif);
             Assert.Equal(new[] { NoFiles }, modal.Messages);
@@ -272,10 +271,10 @@ public class SnapshotTests : IDisposable
 
         var src = SnapshotGen.Write(_tmp, _stem + "_src");
         File.Delete(Path.ChangeExtension(src.Bif, missing));
-        using (var modal = new Modal(fileName: src.Bif))
+        using (var modal = new RecordModal(fileName: src.Bif))
         {
-            Click(list, "toolStrip1", PQA_PC.Properties.Resources.LogListDock_LogListDock_Browse___);
-            Pump();
+            Ui.Click(list, "toolStrip1", PQA_PC.Properties.Resources.LogListDock_LogListDock_Browse___);
+            RecordModal.Pump();
             Assert.Equal(new[] { NoFiles }, modal.Messages);
         }
         Assert.Empty(Directory.GetFiles(SnapDir, _stem + "_src*"));
@@ -287,93 +286,21 @@ public class SnapshotTests : IDisposable
     /// <summary>Opens a trio as the list's Load does and returns the snapshot window.</summary>
     SnapshotDock Open(SnapshotTrio t)
     {
-        using (var modal = new Modal())
+        using (var modal = new RecordModal())
         {
             _form.SnapshotListDock.OpenSnapshotLocal(t.Bif);
-            Pump();
+            RecordModal.Pump();
             Assert.Empty(modal.Messages);
         }
         return _form.SnapshotDock;
     }
 
-    static T View<T>(SnapshotDock dock) => Get<WeifenLuo.WinFormsUI.Docking.DockPanel>(dock, "dockPanel1").Contents.OfType<T>().Single();
+    static T View<T>(SnapshotDock dock) => Ui.Contents(dock).OfType<T>().Single();
 
     static void Select(SnapshotListDock list, string bif)
     {
         list.RefreshLocalList();
-        var box = Get<ListBox>(list, "listBoxSnapshotLocal");
+        var box = Ui.Get<ListBox>(list, "listBoxSnapshotLocal");
         box.SelectedItem = box.Items.Cast<ListViewItem>().Single(i => (string)i.Tag == bif);
-    }
-
-    static void Click(object owner, string strip, string text) =>
-        Get<ToolStrip>(owner, strip).Items.Cast<ToolStripItem>().Single(i => i.Text == text).PerformClick();
-
-    static T Get<T>(object o, string field) => (T)Field(o.GetType(), field).GetValue(o);
-
-    static FieldInfo Field(Type t, string name)
-    {
-        for (; t != null; t = t.BaseType)
-        {
-            var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (f != null) return f;
-        }
-        throw new MissingFieldException(name);
-    }
-
-    static void Pump()
-    {
-        for (int i = 0; i < 20; i++) { Application.DoEvents(); Thread.Sleep(5); }
-    }
-
-    /// <summary>
-    /// While alive, answers each modal window once from a UI-thread timer: a file dialog gets fileName
-    /// and its Open/Save button, a message box (its text kept in Messages) is closed with answer, the
-    /// wait form gets OK once its work is done, and the rename box gets the new name.
-    /// </summary>
-    sealed class Modal : IDisposable
-    {
-        public readonly List<string> Messages = new List<string>();
-        readonly System.Windows.Forms.Timer _timer = new System.Windows.Forms.Timer { Interval = 30 };
-        readonly HashSet<Form> _done = new HashSet<Form>();
-
-        public Modal(string fileName = null, string rename = null, DialogResult answer = DialogResult.OK)
-        {
-            _timer.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && !_done.Contains(f)).ToList())
-                {
-                    string type = f.GetType().FullName;
-                    if (type == "System.Windows.Forms.MessageBox+MessageBoxForm")
-                    {
-                        Messages.Add(Get<string>(f, "msgbox_text"));
-                        f.DialogResult = answer;
-                    }
-                    else if (type == "System.Windows.Forms.CommonDialog+DialogForm")
-                    {
-                        object dialog = Get<object>(f, "owner");
-                        Get<ComboBox>(dialog, "fileNameComboBox").Text = fileName;
-                        Get<Button>(dialog, "openSaveButton").PerformClick();
-                    }
-                    else if (f is WaitForm)
-                    {
-                        var ok = Controls(f).OfType<Button>().FirstOrDefault(b => (b.Tag as string) == "OK");
-                        if (ok == null) continue;
-                        ok.PerformClick();
-                    }
-                    else if (rename != null && Controls(f).OfType<TextBox>().Count() == 1)
-                    {
-                        Controls(f).OfType<TextBox>().Single().Text = rename;
-                        f.DialogResult = DialogResult.OK;
-                    }
-                    else continue;
-                    _done.Add(f);
-                }
-            };
-            _timer.Start();
-        }
-
-        static IEnumerable<Control> Controls(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Controls(x)));
-
-        public void Dispose() => _timer.Dispose();
     }
 }

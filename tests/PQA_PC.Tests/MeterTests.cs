@@ -1,0 +1,294 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using PQA_PC;
+using WeifenLuo.WinFormsUI.Docking;
+using Xunit;
+
+/// <summary>
+/// The meter jobs against the meter stand-in, as the program joins them: connect and list from the home
+/// page (USB, Bluetooth), download into the local lists and open (the transfer list's and the realtime
+/// window's Import), the realtime window's Auto Refresh; then the link rules Comm rests on: the
+/// firmware gate, '#' blocks split across reads, and a timeout inside a block.
+/// </summary>
+public class MeterTests : IClassFixture<MeterCard>, IDisposable
+{
+    readonly MeterCard _card;
+    readonly MainForm _form = TestEnv.MainForm();
+    Comm Comm => _form.comm;
+
+    public MeterTests(MeterCard card)
+    {
+        _card = card;
+        PumpUntil(() => Comm.State == CommState.NotConnected);
+        Use(card.Sim.Endpoint);
+    }
+
+    public void Dispose()
+    {
+        try { Comm.Disconnect(); }
+        finally { Comm.State = CommState.NotConnected; }   // a failed connect can leave the state set without a link
+        foreach (var d in _form.dockPanel1.Contents.OfType<DockContent>().Where(d => d is RemoteListDock || d is RemoteDock || d is SnapshotDock || d is RecordDock).ToList())
+            if (d.HideOnClose) d.Hide(); else d.Close();   // as a tab's close button does
+        string transfer = Path.Combine(Program.GetAppDataPath(), "transfer");
+        if (Directory.Exists(transfer)) Directory.Delete(transfer, true);
+        Pump();
+    }
+
+    [Theory]
+    [InlineData("USB", CommState.UsbConnected)]
+    [InlineData("Bluetooth", CommState.BluetoothConnected)]
+    public void HomePageConnectListsTheMetersSnapshotsAndRecords(string button, CommState state)
+    {
+        var dock = OpenTransferList(button, state);
+
+        Assert.Equal(_card.Snaps.Select(t => (Path.GetFileName(t.Bif), _card.DevicePath(t.Bif))),
+            Items(Get<CheckedListBox>(dock, "checkedListBoxSnap")).Select(i => (i.Text, (string)i.Tag)));
+        Assert.Equal(new[] { (Path.GetFileName(_card.Record.Inp), _card.DevicePath(_card.Record.Inp)) },
+            Items(Get<CheckedListBox>(dock, "checkedListBoxLog")).Select(i => (i.Text, (string)i.Tag)));
+    }
+
+    [Theory]
+    [InlineData("USB", false, 0)]
+    [InlineData("Bluetooth", true, 1)]
+    public void ImportBringsASnapshotAndARecordIntoTheLocalListsAndTheyOpen(string button, bool realtimeWindow, int snap)
+    {
+        CheckedListBox snaps, records;
+        ToolStrip strip;
+        var state = button == "USB" ? CommState.UsbConnected : CommState.BluetoothConnected;
+        if (realtimeWindow)
+        {
+            var transfer = Get<RemoteTransfer>(ConnectRealtime(button, state), "_transfer");
+            (snaps, records, strip) = (Get<CheckedListBox>(transfer, "listBox1"), Get<CheckedListBox>(transfer, "listBox2"), Get<ToolStrip>(transfer, "toolStrip1"));
+        }
+        else
+        {
+            var dock = OpenTransferList(button, state);
+            (snaps, records, strip) = (Get<CheckedListBox>(dock, "checkedListBoxSnap"), Get<CheckedListBox>(dock, "checkedListBoxLog"), Get<ToolStrip>(dock, "toolStrip2"));
+        }
+        var t = _card.Snaps[snap];
+        string bif = Path.Combine(TestEnv.DataPath, "SNAPSHOT", Path.GetFileNameWithoutExtension(t.Bif) + ".bif");
+        string tpr = Path.Combine(TestEnv.DataPath, "LOG", _card.Record.TprName);
+        try
+        {
+            snaps.SetItemChecked(snap, true);
+            records.SetItemChecked(0, true);
+            using (var modal = new Modal())
+            {
+                Click(strip, "Import");
+                Pump(500);   // the import's error list, if any, follows the wait form
+                Assert.Empty(modal.Messages);
+            }
+            foreach (var (card, ext) in new[] { (t.Bif, ".bif"), (t.Bin, ".bin"), (t.Bmp, ".bmp") })
+                Assert.Equal(File.ReadAllBytes(card), File.ReadAllBytes(Path.ChangeExtension(bif, ext)));
+            PumpUntil(() => Comm.SnapshotListLocal.Any(i => (string)i.Tag == bif), what: "snapshot list");
+            PumpUntil(() => Comm.RecordListLocal.Any(i => (string)i.Tag == tpr), what: "record list");
+            using (var modal = new Modal())
+            {
+                _form.SnapshotListDock.OpenSnapshotLocal(bif);
+                Assert.Equal(t.Spec.Values["U1.RMS"], _form.SnapshotDock.Bc.Value.U1.Rms);
+                var record = _form.LogListDock.LoadFromLocal(tpr);
+                Assert.Equal((_card.Record.Session, _card.Record.Time(0)), (record.RecordData.RecInfo.SessionName, record.RecordData.RecInfo.StarTime));
+                Assert.Empty(modal.Messages);
+            }
+        }
+        finally
+        {
+            foreach (var f in Directory.GetFiles(Path.GetDirectoryName(bif), Path.GetFileNameWithoutExtension(bif) + "*").Append(tpr).Where(File.Exists))
+                File.Delete(f);
+        }
+    }
+
+    [Fact]
+    public void AutoRefreshShowsTheMetersRealtimeValuesEachSecond()
+    {
+        var dock = ConnectRealtime("USB", CommState.UsbConnected);
+        Assert.Same(dock, _form.RemoteDock);
+        var auto = Get<ToolStrip>(dock, "toolStrip1").Items.OfType<ToolStripControlHost>().Select(h => h.Control).OfType<CheckBox>().Single();
+        var panes = Get<DockPanel>(dock, "dockPanel1").Contents;
+        var meter = panes.OfType<SnapshotMeter>().Single();
+        var seen = new HashSet<float>();
+        try
+        {
+            auto.Checked = true;
+            // the stand-in plays its card's snapshots in turn, one per request
+            PumpUntil(() =>
+            {
+                var d = Get<SnapshotData>(meter, "_data");
+                if (d?.SerialNo != MeterCard.Serial) return false;
+                Assert.Same(d, Get<SnapshotData>(panes.OfType<SnapshotHarmonics>().Single(), "_data"));
+                Assert.Same(d, Get<SnapshotData>(panes.OfType<SnapshotWave>().Single(), "_snd"));
+                Assert.EndsWith("|" + d.Value.Time.ToString("HH:mm:ss"), dock.Text);
+                seen.Add(d.Value.U1.Rms);
+                return seen.Count == 2;
+            }, 30000);
+        }
+        finally { auto.Checked = false; }
+        Assert.Equal(_card.Snaps.Select(s => s.Spec.Values["U1.RMS"]).OrderBy(v => v), seen.OrderBy(v => v));
+    }
+
+    [Theory]
+    [InlineData("1.2.2.0", true, false)]
+    [InlineData("1.2.1.9", false, true)]    // below 1.2.2: refused with the update message
+    [InlineData("1.2.2.0.1", false, false)] // not four parts: refused
+    public void ConnectNeedsAFourPartFirmwareOfAtLeast122(string fw, bool accepted, bool updateMessage)
+    {
+        using (var sim = new MeterProcess(_card.Root, "fw=" + fw))
+        {
+            Use(sim.Endpoint);
+            using (var modal = new Modal())
+            {
+                Assert.Equal(accepted, Wait(Comm.FindDeviceAsync()));
+                Assert.Equal(updateMessage ? 1 : 0, modal.Messages.Count(m => m.Contains("FW update")));
+            }
+            Assert.Equal(accepted ? CommState.UsbConnected : CommState.NotConnected, Comm.State);
+            if (!accepted)   // the refused link is closed
+                PumpUntil(() => sim.Log.Count(l => l.EndsWith(" connected")) == sim.Log.Count(l => l.EndsWith(" closed")));
+        }
+    }
+
+    [Fact]
+    public void BlocksSplitAcrossReadsStillParse()
+    {
+        using (var relay = new SplitRelay(_card.Sim.Port))
+        {
+            Use(relay.Endpoint);
+            Assert.True(Wait(Comm.FindDeviceAsync()));
+            Assert.Equal(_card.Snaps.Length, Comm.SnapshotList.Count);
+            var t = _card.Snaps[0];
+            Wait(Comm.GetSnapshot(_card.DevicePath(t.Bif)));   // USB: one reply with the three files as blocks
+            string dir = Path.Combine(Program.GetAppDataPath(), "transfer", MeterCard.Serial);
+            foreach (var f in new[] { t.Bif, t.Bin, t.Bmp })
+                Assert.Equal(File.ReadAllBytes(f), File.ReadAllBytes(Path.Combine(dir, Path.GetFileName(f))));
+        }
+    }
+
+    [Fact]
+    public void ATimeoutInsideABlockLeavesTheNextCommandWorking()
+    {
+        using (var relay = new SplitRelay(_card.Sim.Port))
+        {
+            Use(relay.Endpoint);
+            Assert.True(Wait(Comm.FindDeviceAsync()));
+            relay.CutNext = true;
+            Assert.Null(Wait(Comm.GetRemoteData()));   // half a block, then silence
+            var live = Wait(Comm.GetRemoteData());
+            Assert.Contains(live?.Value.U1.Rms ?? 0, _card.Snaps.Select(s => s.Spec.Values["U1.RMS"]));
+        }
+    }
+
+    // --- helpers ---
+
+    /// <summary>Points the program's link at endpoint and waits until Comm lists it.</summary>
+    void Use(string endpoint)
+    {
+        Environment.SetEnvironmentVariable("PQA_METER_USB", endpoint);
+        Environment.SetEnvironmentVariable("PQA_METER_BT", endpoint);
+        PumpUntil(() => Get<List<BTCOM.DevInfo>>(Comm, "devList").Any(d => d.Name.StartsWith("tcp:" + endpoint + "|")));
+    }
+
+    RemoteListDock OpenTransferList(string button, CommState state)
+    {
+        using (var modal = new Modal())
+        {
+            HomeButton(button).PerformClick();
+            PumpUntil(() => Comm.State == state && Comm.RecordList.Count == 1 && !Application.OpenForms.OfType<WaitForm>().Any());
+            Assert.Empty(modal.Messages);
+        }
+        return _form.dockPanel1.Contents.OfType<RemoteListDock>().Last();
+    }
+
+    RemoteDock ConnectRealtime(string button, CommState state)
+    {
+        HomeButton(PQA_PC.Properties.Resources.RemoteDock_RemoteDock_실시간).PerformClick();
+        var dock = _form.RemoteDock;
+        PumpUntil(() => Get<RemoteTransfer>(dock, "_transfer") != null);
+        using (var modal = new Modal())
+        {
+            Click(Get<ToolStrip>(dock, "toolStrip1"), button);
+            Assert.Equal(state, Comm.State);
+            Assert.Empty(modal.Messages);
+        }
+        return dock;
+    }
+
+    Button HomeButton(string text) =>
+        Get<FlowLayoutPanel>(_form.IconMenu, "flowLayoutPanel1").Controls.OfType<Button>().Single(b => b.Text == text);
+
+    static IEnumerable<ListViewItem> Items(CheckedListBox box) => box.Items.Cast<ListViewItem>();
+
+    static void Click(ToolStrip strip, string text) => strip.Items.Cast<ToolStripItem>().Single(i => i.Text == text).PerformClick();
+
+    static T Wait<T>(Task<T> task)
+    {
+        Wait((Task)task);
+        return task.Result;
+    }
+
+    static void Wait(Task task)
+    {
+        PumpUntil(() => task.IsCompleted, 60000);
+        task.GetAwaiter().GetResult();
+    }
+
+    static void PumpUntil(Func<bool> done, int ms = 20000, string what = "")
+    {
+        var sw = Stopwatch.StartNew();
+        while (!done() && sw.ElapsedMilliseconds < ms) { Application.DoEvents(); Thread.Sleep(10); }
+        Assert.True(done(), "timed out " + what);
+    }
+
+    static void Pump(int ms = 100)
+    {
+        var sw = Stopwatch.StartNew();
+        while (sw.ElapsedMilliseconds < ms) { Application.DoEvents(); Thread.Sleep(5); }
+    }
+
+    static T Get<T>(object o, string field)
+    {
+        for (var t = o.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (f != null) return (T)f.GetValue(o);
+        }
+        throw new MissingFieldException(field);
+    }
+
+    /// <summary>While alive, closes each message box (keeping its text) and presses the wait form's OK once its work is done.</summary>
+    sealed class Modal : IDisposable
+    {
+        public readonly List<string> Messages = new List<string>();
+        readonly System.Windows.Forms.Timer _timer = new System.Windows.Forms.Timer { Interval = 30 };
+        readonly HashSet<Form> _done = new HashSet<Form>();
+
+        public Modal()
+        {
+            _timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && !_done.Contains(f)).ToList())
+                {
+                    if (f.GetType().FullName == "System.Windows.Forms.MessageBox+MessageBoxForm")
+                    {
+                        Messages.Add(Get<string>(f, "msgbox_text"));
+                        f.BeginInvoke(new Action(() => f.DialogResult = DialogResult.OK));
+                    }
+                    else if (f is WaitForm && Controls(f).OfType<Button>().FirstOrDefault(b => (b.Tag as string) == "OK") is Button ok)
+                        ok.PerformClick();
+                    else continue;
+                    _done.Add(f);
+                }
+            };
+            _timer.Start();
+        }
+
+        static IEnumerable<Control> Controls(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Controls(x)));
+
+        public void Dispose() => _timer.Dispose();
+    }
+}
