@@ -49,7 +49,7 @@ namespace PQA_PC {
     }
 
     public static void InitChartWave(FormsPlot c, SnapshotData snd, bool title) {
-      c.Plot.Clear();
+      foreach (var p in ScottPlot.IMultiplotExtensions.GetPlots(c.Multiplot)) p.Clear();
       var setting = snd.Setting;
       var timeS = new List<float>();
       var i = 0;
@@ -160,7 +160,7 @@ namespace PQA_PC {
     }
 
     public static void InitChartPhasor(FormsPlot c, SnapshotData snd, bool title) {
-      c.Plot.Clear();
+      foreach (var p in ScottPlot.IMultiplotExtensions.GetPlots(c.Multiplot)) p.Clear();
       var setting = snd.Setting;
 
       string[] channelNames = new[] { "U1", "U2", "U3", "I1", "I2", "I3" };
