@@ -1,15 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using PQA_PC;
 using WeifenLuo.WinFormsUI.Docking;
 using Xunit;
+using static RecordModal;
+using static Ui;
 
 /// <summary>
 /// The meter jobs against the meter stand-in, as the program joins them: connect and list from the home
@@ -26,7 +25,7 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
     public MeterTests(MeterCard card)
     {
         _card = card;
-        PumpUntil(() => Comm.State == CommState.NotConnected);
+        Pump(() => Comm.State == CommState.NotConnected);
         Use(card.Sim.Endpoint);
     }
 
@@ -59,19 +58,11 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
     [InlineData("Bluetooth", true, 1)]
     public void ImportBringsASnapshotAndARecordIntoTheLocalListsAndTheyOpen(string button, bool realtimeWindow, int snap)
     {
-        CheckedListBox snaps, records;
-        ToolStrip strip;
         var state = button == "USB" ? CommState.UsbConnected : CommState.BluetoothConnected;
-        if (realtimeWindow)
-        {
-            var transfer = Get<RemoteTransfer>(ConnectRealtime(button, state), "_transfer");
-            (snaps, records, strip) = (Get<CheckedListBox>(transfer, "listBox1"), Get<CheckedListBox>(transfer, "listBox2"), Get<ToolStrip>(transfer, "toolStrip1"));
-        }
-        else
-        {
-            var dock = OpenTransferList(button, state);
-            (snaps, records, strip) = (Get<CheckedListBox>(dock, "checkedListBoxSnap"), Get<CheckedListBox>(dock, "checkedListBoxLog"), Get<ToolStrip>(dock, "toolStrip2"));
-        }
+        var (owner, snapList, recordList, strip) = realtimeWindow
+            ? ((object)Get<RemoteTransfer>(ConnectRealtime(button, state), "_transfer"), "listBox1", "listBox2", "toolStrip1")
+            : (OpenTransferList(button, state), "checkedListBoxSnap", "checkedListBoxLog", "toolStrip2");
+        var (snaps, records) = (Get<CheckedListBox>(owner, snapList), Get<CheckedListBox>(owner, recordList));
         var t = _card.Snaps[snap];
         string bif = Path.Combine(TestEnv.DataPath, "SNAPSHOT", Path.GetFileNameWithoutExtension(t.Bif) + ".bif");
         string tpr = Path.Combine(TestEnv.DataPath, "LOG", _card.Record.TprName);
@@ -79,17 +70,17 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
         {
             snaps.SetItemChecked(snap, true);
             records.SetItemChecked(0, true);
-            using (var modal = new Modal())
+            using (var modal = new RecordModal())
             {
-                Click(strip, "Import");
-                Pump(500);   // the import's error list, if any, follows the wait form
+                Click(owner, strip, "Import");
+                Pump(ms: 500);   // the import's error list, if any, follows the wait form
                 Assert.Empty(modal.Messages);
             }
             foreach (var (card, ext) in new[] { (t.Bif, ".bif"), (t.Bin, ".bin"), (t.Bmp, ".bmp") })
                 Assert.Equal(File.ReadAllBytes(card), File.ReadAllBytes(Path.ChangeExtension(bif, ext)));
-            PumpUntil(() => Comm.SnapshotListLocal.Any(i => (string)i.Tag == bif), what: "snapshot list");
-            PumpUntil(() => Comm.RecordListLocal.Any(i => (string)i.Tag == tpr), what: "record list");
-            using (var modal = new Modal())
+            Pump(() => Comm.SnapshotListLocal.Any(i => (string)i.Tag == bif));
+            Pump(() => Comm.RecordListLocal.Any(i => (string)i.Tag == tpr));
+            using (var modal = new RecordModal())
             {
                 _form.SnapshotListDock.OpenSnapshotLocal(bif);
                 Assert.Equal(t.Spec.Values["U1.RMS"], _form.SnapshotDock.Bc.Value.U1.Rms);
@@ -118,7 +109,7 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
         {
             auto.Checked = true;
             // the stand-in plays its card's snapshots in turn, one per request
-            PumpUntil(() =>
+            Pump(() =>
             {
                 var d = Get<SnapshotData>(meter, "_data");
                 if (d?.SerialNo != MeterCard.Serial) return false;
@@ -127,7 +118,7 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
                 Assert.EndsWith("|" + d.Value.Time.ToString("HH:mm:ss"), dock.Text);
                 seen.Add(d.Value.U1.Rms);
                 return seen.Count == 2;
-            }, 30000);
+            });
         }
         finally { auto.Checked = false; }
         Assert.Equal(_card.Snaps.Select(s => s.Spec.Values["U1.RMS"]).OrderBy(v => v), seen.OrderBy(v => v));
@@ -142,14 +133,14 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
         using (var sim = new MeterProcess(_card.Root, "fw=" + fw))
         {
             Use(sim.Endpoint);
-            using (var modal = new Modal())
+            using (var modal = new RecordModal())
             {
                 Assert.Equal(accepted, Wait(Comm.FindDeviceAsync()));
                 Assert.Equal(updateMessage ? 1 : 0, modal.Messages.Count(m => m.Contains("FW update")));
             }
             Assert.Equal(accepted ? CommState.UsbConnected : CommState.NotConnected, Comm.State);
             if (!accepted)   // the refused link is closed
-                PumpUntil(() => sim.Log.Count(l => l.EndsWith(" connected")) == sim.Log.Count(l => l.EndsWith(" closed")));
+                Pump(() => sim.Log.Count(l => l.EndsWith(" connected")) == sim.Log.Count(l => l.EndsWith(" closed")));
         }
     }
 
@@ -190,15 +181,15 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
     {
         Environment.SetEnvironmentVariable("PQA_METER_USB", endpoint);
         Environment.SetEnvironmentVariable("PQA_METER_BT", endpoint);
-        PumpUntil(() => Get<List<BTCOM.DevInfo>>(Comm, "devList").Any(d => d.Name.StartsWith("tcp:" + endpoint + "|")));
+        Pump(() => Get<List<BTCOM.DevInfo>>(Comm, "devList").Any(d => d.Name.StartsWith("tcp:" + endpoint + "|")));
     }
 
     RemoteListDock OpenTransferList(string button, CommState state)
     {
-        using (var modal = new Modal())
+        using (var modal = new RecordModal())
         {
             HomeButton(button).PerformClick();
-            PumpUntil(() => Comm.State == state && Comm.RecordList.Count == 1 && !Application.OpenForms.OfType<WaitForm>().Any());
+            Pump(() => Comm.State == state && Comm.RecordList.Count == 1 && !Application.OpenForms.OfType<WaitForm>().Any());
             Assert.Empty(modal.Messages);
         }
         return _form.dockPanel1.Contents.OfType<RemoteListDock>().Last();
@@ -208,10 +199,10 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
     {
         HomeButton(PQA_PC.Properties.Resources.RemoteDock_RemoteDock_실시간).PerformClick();
         var dock = _form.RemoteDock;
-        PumpUntil(() => Get<RemoteTransfer>(dock, "_transfer") != null);
-        using (var modal = new Modal())
+        Pump(() => Get<RemoteTransfer>(dock, "_transfer") != null);
+        using (var modal = new RecordModal())
         {
-            Click(Get<ToolStrip>(dock, "toolStrip1"), button);
+            Click(dock, "toolStrip1", button);
             Assert.Equal(state, Comm.State);
             Assert.Empty(modal.Messages);
         }
@@ -223,8 +214,6 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
 
     static IEnumerable<ListViewItem> Items(CheckedListBox box) => box.Items.Cast<ListViewItem>();
 
-    static void Click(ToolStrip strip, string text) => strip.Items.Cast<ToolStripItem>().Single(i => i.Text == text).PerformClick();
-
     static T Wait<T>(Task<T> task)
     {
         Wait((Task)task);
@@ -233,62 +222,7 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
 
     static void Wait(Task task)
     {
-        PumpUntil(() => task.IsCompleted, 60000);
+        Pump(() => task.IsCompleted, 60000);
         task.GetAwaiter().GetResult();
-    }
-
-    static void PumpUntil(Func<bool> done, int ms = 20000, string what = "")
-    {
-        var sw = Stopwatch.StartNew();
-        while (!done() && sw.ElapsedMilliseconds < ms) { Application.DoEvents(); Thread.Sleep(10); }
-        Assert.True(done(), "timed out " + what);
-    }
-
-    static void Pump(int ms = 100)
-    {
-        var sw = Stopwatch.StartNew();
-        while (sw.ElapsedMilliseconds < ms) { Application.DoEvents(); Thread.Sleep(5); }
-    }
-
-    static T Get<T>(object o, string field)
-    {
-        for (var t = o.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (f != null) return (T)f.GetValue(o);
-        }
-        throw new MissingFieldException(field);
-    }
-
-    /// <summary>While alive, closes each message box (keeping its text) and presses the wait form's OK once its work is done.</summary>
-    sealed class Modal : IDisposable
-    {
-        public readonly List<string> Messages = new List<string>();
-        readonly System.Windows.Forms.Timer _timer = new System.Windows.Forms.Timer { Interval = 30 };
-        readonly HashSet<Form> _done = new HashSet<Form>();
-
-        public Modal()
-        {
-            _timer.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && !_done.Contains(f)).ToList())
-                {
-                    if (f.GetType().FullName == "System.Windows.Forms.MessageBox+MessageBoxForm")
-                    {
-                        Messages.Add(Get<string>(f, "msgbox_text"));
-                        f.BeginInvoke(new Action(() => f.DialogResult = DialogResult.OK));
-                    }
-                    else if (f is WaitForm && Controls(f).OfType<Button>().FirstOrDefault(b => (b.Tag as string) == "OK") is Button ok)
-                        ok.PerformClick();
-                    else continue;
-                    _done.Add(f);
-                }
-            };
-            _timer.Start();
-        }
-
-        static IEnumerable<Control> Controls(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Controls(x)));
-
-        public void Dispose() => _timer.Dispose();
     }
 }

@@ -80,7 +80,7 @@ public class ReportTests : IDisposable
         var dock = Open(Good);
         using (var modal = new RecordModal())
         {
-            Click(dock, "EN50160 Report");
+            Ui.Click(dock, "toolStrip1", "EN50160 Report");
             Assert.Empty(modal.Messages);
         }
 
@@ -165,7 +165,7 @@ public class ReportTests : IDisposable
                 kr.DialogResult = DialogResult.Cancel;
             };
             timer.Start();
-            Click(dock, "Korean Report");
+            Ui.Click(dock, "toolStrip1", "Korean Report");
         }
         Assert.Null(error);
 
@@ -199,9 +199,6 @@ public class ReportTests : IDisposable
             return dock;
         }
     }
-
-    static void Click(RecordDock dock, string text) =>
-        Ui.Get<ToolStrip>(dock, "toolStrip1").Items.Cast<ToolStripItem>().Single(i => i.Text == text).PerformClick();
 
     /// <summary>The one report the save dialog's proposed name gave.</summary>
     static string Made(string pattern) => Assert.Single(Directory.GetFiles(ReportPath, pattern));

@@ -75,10 +75,10 @@ sealed class RecordModal : IDisposable
 
     static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
 
-    /// <summary>Runs the message loop until the condition holds (at most 30 s, then fails); without one, for 0.1 s.</summary>
-    public static void Pump(Func<bool> until = null)
+    /// <summary>Runs the message loop until the condition holds (at most ms, 30 s unless given, then fails); without one, for ms (0.1 s unless given).</summary>
+    public static void Pump(Func<bool> until = null, int? ms = null)
     {
-        var end = DateTime.Now.AddMilliseconds(until == null ? 100 : 30000);
+        var end = DateTime.Now.AddMilliseconds(ms ?? (until == null ? 100 : 30000));
         do { Application.DoEvents(); Thread.Sleep(10); } while (until?.Invoke() != true && DateTime.Now < end);
         Application.DoEvents();
         Assert.True(until?.Invoke() ?? true, "timed out waiting for the program");
