@@ -461,16 +461,22 @@ public class LogListDock : DockContent
     private void LogListDock_Load(object sender, EventArgs e)
     {
         // Both lists must be filled before binding; a reserved path is opened only after that.
+        // Binding is queued until the dock panel has laid the dock out: at Load its pane still has a
+        // provisional height, and Mono's ListBox scrolls past an item selected in a list shorter than
+        // one row (with a single record, to an item that does not exist).
         GetLogFileListSd(Program.MainForm.comm.RecordListSd);
         GetLogFileListLocal(Program.MainForm.comm.RecordListLocal);
 
-        BindData(Program.MainForm.comm.RecordListLocal, Program.MainForm.comm.RecordListSd);
+        BeginInvoke(new Action(() =>
+        {
+            BindData(Program.MainForm.comm.RecordListLocal, Program.MainForm.comm.RecordListSd);
 
-        if (_reservOpen == "")
-            return;
+            if (_reservOpen == "")
+                return;
 
-        LoadFromLocal(_reservOpen);
-        _reservOpen = "";
+            LoadFromLocal(_reservOpen);
+            _reservOpen = "";
+        }));
     }
 
     private void listBoxLogFile_MouseDoubleClick(object sender, MouseEventArgs e)

@@ -33,7 +33,8 @@ namespace PQA_PC
             GetSanpshotFileListSd(Program.MainForm.comm.SnapshotListSd);
             GetSanpshotFileListLocal(Program.MainForm.comm.SnapshotListLocal);
 
-            BindData(Program.MainForm.comm.SnapshotListSd, Program.MainForm.comm.SnapshotListLocal);
+            // Bound once the dock panel has laid the lists out, as in LogListDock_Load.
+            Load += (s, e) => BeginInvoke(new Action(() => BindData(Program.MainForm.comm.SnapshotListSd, Program.MainForm.comm.SnapshotListLocal)));
         }
         private void BindData(BindingList<ListViewItem> snapshotListSd, BindingList<ListViewItem> snapshotListLocal)
         {

@@ -714,6 +714,8 @@ namespace PQA_PC
             dataGridView1.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             dataGridView1.CellFormatting += new DataGridViewCellFormattingEventHandler(dataGridView1_CellFormatting);
             dataGridView1.RowStateChanged += new DataGridViewRowStateChangedEventHandler(dataGridView1_RowStateChanged);
+            // Mono's DataGridView raises SelectionChanged, not RowStateChanged, for a row selection.
+            dataGridView1.SelectionChanged += (s, e) => dataGridView1_RowStateChanged(s, new DataGridViewRowStateChangedEventArgs(dataGridView1.CurrentRow, DataGridViewElementStates.Selected));
             //
             // treeView1
             //

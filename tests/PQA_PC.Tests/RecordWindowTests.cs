@@ -145,6 +145,25 @@ public class RecordWindowTests : IClassFixture<RecordWindowFixture>
     }
 
     [Fact]
+    public void ClickingATableRowMovesTheCursorToIt()
+    {
+        Period(0, Rec.Count - 1);
+        Dock.CursorDateTime = Rec.Time(2);
+        var table = Ui.Content<TableDock>(Dock);
+        table.Activate();
+        var grid = Ui.Get<DataGridView>(table, "dataGridView1");
+        Period(1, Rec.Count - 1);       // the table's own refresh selects the cursor's row and leaves the cursor
+        RecordModal.Pump(() => grid.SelectedRows.Count == 1 && grid.SelectedRows[0].Index == 1);
+        Assert.Equal(Rec.Time(2), Dock.CursorDateTime);
+        var cell = grid.GetCellDisplayRectangle(1, 4, false);
+        Assert.Equal(Rec.Time(5), grid.Rows[4].Cells[0].Value);
+        Ui.Mouse(grid, "OnMouseDown", cell.X + 2, cell.Y + 2);
+        Ui.Mouse(grid, "OnMouseUp", cell.X + 2, cell.Y + 2);
+        RecordModal.Pump(() => Dock.CursorDateTime == Rec.Time(5)
+            && Ui.Content<LogCursor>(Dock).Vals.Any(v => v.Tag == "Voltage(L-N)" && v.L1Avg == Rec.Value((int)ChartSeries.U1Rms_Avg, 5)));
+    }
+
+    [Fact]
     public void SelectingAnEventLoadsItsWaveAndRms()
     {
         var ev = Rec.WaveEvent;
