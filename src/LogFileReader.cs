@@ -13,6 +13,7 @@ using System.Runtime.InteropServices;
 
 namespace PQA_PC
 {
+    using LiteFileStream = LiteDB.LiteFileStream<string>;
     internal static class LogFileReader
     {
         #region InP format below v1.3
@@ -797,19 +798,19 @@ namespace PQA_PC
             FileStream[] fss = null;
             BinaryWriter[] bws = null;
             LiteDatabase db = null;
-            LiteFileStream<string> timedata = null;
-            LiteFileStream<string> harmTimedata = null;
-            LiteFileStream<string> harm5thdata = null;
-            LiteFileStream<string> intharm5thdata = null;
-            LiteFileStream<string> intervalseqdata = null;
-            LiteFileStream<string> blockseqdata = null;
-            LiteFileStream<string> blockseq3sOdata = null;
-            LiteFileStream<string> blockseq3sNdata = null;
-            LiteFileStream<string> blockseq10mdata = null;
-            LiteFileStream<string> pinstMaxData = null;
-            LiteFileStream<string> sig1U1 = null;
-            LiteFileStream<string> sig2U1 = null;
-            LiteFileStream<string> flagging = null;
+            LiteFileStream timedata = null;
+            LiteFileStream harmTimedata = null;
+            LiteFileStream harm5thdata = null;
+            LiteFileStream intharm5thdata = null;
+            LiteFileStream intervalseqdata = null;
+            LiteFileStream blockseqdata = null;
+            LiteFileStream blockseq3sOdata = null;
+            LiteFileStream blockseq3sNdata = null;
+            LiteFileStream blockseq10mdata = null;
+            LiteFileStream pinstMaxData = null;
+            LiteFileStream sig1U1 = null;
+            LiteFileStream sig2U1 = null;
+            LiteFileStream flagging = null;
             try
             {
                 // Check v1.3 / v1.3P2 or not 

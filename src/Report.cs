@@ -17,6 +17,7 @@ using PQA_PC.Properties;
 
 namespace PQA_PC
 {
+    using MigraDoc = MigraDocCore;
     public class Report
     {
         readonly RecordDock _recordDock;
@@ -100,10 +101,10 @@ namespace PQA_PC
             var reportData = new ReportData(_recordDock, e);
 
             //중간 데이터
-            var gridDarkColor = MigraDocCore.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 0);
+            var gridDarkColor = MigraDoc.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 0);
             // This gives a grey grid for the result tables, in contrast to the borderless
             // definition tables.
-            var gridLightColor = MigraDocCore.DocumentObjectModel.Color.FromCmyk(20, 20, 20, 20);
+            var gridLightColor = MigraDoc.DocumentObjectModel.Color.FromCmyk(20, 20, 20, 20);
 
             var document = new Document();
             document.Info.Title = Report_ReportWorkerMethod_EN50160_Report;
@@ -137,19 +138,19 @@ namespace PQA_PC
             titleParagraph.Format.Font.Name = font;
             titleParagraph.Format.Font.Bold = true;
             titleParagraph.Format.Font.Size = 24;
-            titleParagraph.Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 100);
+            titleParagraph.Format.Font.Color = MigraDoc.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 100);
             section.AddParagraph("");
 
             section.AddParagraph(Report_ReportWorkerMethod_Customer_Information).Style = "Title 1";
             var customerTable = section.AddTable();
             customerTable.Style = "Table";
-            customerTable.Borders.Color = MigraDocCore.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 20);
+            customerTable.Borders.Color = MigraDoc.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 20);
             customerTable.Borders.Width = 0.25;
             customerTable.Borders.Left.Width = 0.5;
             customerTable.Borders.Right.Width = 0.5;
             customerTable.Rows.LeftIndent = 0;
-            customerTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
-            customerTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(110)).Format.Alignment = ParagraphAlignment.Left;
+            customerTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
+            customerTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(110)).Format.Alignment = ParagraphAlignment.Left;
 
             var customerRow = customerTable.AddRow();
             customerRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Name_);
@@ -199,13 +200,13 @@ namespace PQA_PC
 
             var measureTable = section.AddTable();
             measureTable.Style = "Table";
-            measureTable.Borders.Color = MigraDocCore.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 20);
+            measureTable.Borders.Color = MigraDoc.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 20);
             measureTable.Borders.Width = 0.25;
             measureTable.Borders.Left.Width = 0.5;
             measureTable.Borders.Right.Width = 0.5;
             measureTable.Rows.LeftIndent = 0;
-            measureTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
-            measureTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(110)).Format.Alignment = ParagraphAlignment.Left;
+            measureTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
+            measureTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(110)).Format.Alignment = ParagraphAlignment.Left;
 
             var measureRow = measureTable.AddRow();
             measureRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Start_Time_);
@@ -253,13 +254,13 @@ namespace PQA_PC
 
             var instrumentTable = section.AddTable();
             instrumentTable.Style = "Table";
-            instrumentTable.Borders.Color = MigraDocCore.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 20);
+            instrumentTable.Borders.Color = MigraDoc.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 20);
             instrumentTable.Borders.Width = 0.25;
             instrumentTable.Borders.Left.Width = 0.5;
             instrumentTable.Borders.Right.Width = 0.5;
             instrumentTable.Rows.LeftIndent = 0;
-            instrumentTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
-            instrumentTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(110)).Format.Alignment = ParagraphAlignment.Left;
+            instrumentTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
+            instrumentTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(110)).Format.Alignment = ParagraphAlignment.Left;
 
             var instrumentRow = instrumentTable.AddRow();
             instrumentRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Instrument_Name_);
@@ -305,13 +306,13 @@ namespace PQA_PC
             section.AddParagraph(Report_ReportWorkerMethod_Summary_of_Result).Style = "Title 1";
             var resultTable = section.AddTable();
             resultTable.Style = "Table";
-            resultTable.Borders.Color = MigraDocCore.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 20);
+            resultTable.Borders.Color = MigraDoc.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 20);
             resultTable.Borders.Width = 0.25;
             resultTable.Borders.Left.Width = 0.5;
             resultTable.Borders.Right.Width = 0.5;
             resultTable.Rows.LeftIndent = 0;
-            resultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
-            resultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(110)).Format.Alignment = ParagraphAlignment.Left;
+            resultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
+            resultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(110)).Format.Alignment = ParagraphAlignment.Left;
 
             var resultRow = resultTable.AddRow();
             resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Power_Frequency_);
@@ -322,7 +323,7 @@ namespace PQA_PC
                 Report_ReportWorkerMethod_Pass);
             resultRow.Cells[1].Format.Font.Color = (!reportData.FreqPass100
                                                     || !reportData.FreqPass99_5)
-                ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+                ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             resultRow = resultTable.AddRow();
             resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Supply_Voltage_Variations_);
@@ -331,21 +332,21 @@ namespace PQA_PC
                 Report_ReportWorkerMethod_Fail :
                 Report_ReportWorkerMethod_Pass);
             resultRow.Cells[1].Format.Font.Color = (!reportData.VPass100 || !reportData.VPass95)
-                ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+                ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             resultRow = resultTable.AddRow();
             resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Flicker_Severity_);
             resultRow.Cells[1].AddParagraph((!reportData.PltPass) ?
                 Report_ReportWorkerMethod_Fail :
                 Report_ReportWorkerMethod_Pass);
-            resultRow.Cells[1].Format.Font.Color = (!reportData.PltPass) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+            resultRow.Cells[1].Format.Font.Color = (!reportData.PltPass) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             resultRow = resultTable.AddRow();
             resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Valtage_Unbalnce_);
             resultRow.Cells[1].AddParagraph((!reportData.UunbPass) ?
                 Report_ReportWorkerMethod_Fail :
                 Report_ReportWorkerMethod_Pass);
-            resultRow.Cells[1].Format.Font.Color = (!reportData.UunbPass) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+            resultRow.Cells[1].Format.Font.Color = (!reportData.UunbPass) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             resultRow = resultTable.AddRow();
             resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Harmonic_Voltage_);
@@ -356,7 +357,7 @@ namespace PQA_PC
                 resultRow.Cells[1].AddParagraph((!reportData.HarmPassAll) ?
                     Report_ReportWorkerMethod_Fail :
                     Report_ReportWorkerMethod_Pass);
-                resultRow.Cells[1].Format.Font.Color = (!reportData.HarmPassAll) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+                resultRow.Cells[1].Format.Font.Color = (!reportData.HarmPassAll) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
             }
             else
             {
@@ -405,8 +406,8 @@ namespace PQA_PC
             image.LockAspectRatio = true;
             // A left offset of 60 mm with a width of 40 mm centres the logo in the 160 mm text
             // width: (160 - 40) / 2 = 60.
-            image.Left = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(60);
-            image.Width = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(40);
+            image.Left = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(60);
+            image.Width = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(40);
             #endregion
 
             // Result pages use a new section with 1 cm side margins, giving 190 mm of text width.
@@ -439,8 +440,8 @@ namespace PQA_PC
             sVoltageTable.Borders.Left.Width = 0.5;
             sVoltageTable.Borders.Right.Width = 0.5;
             sVoltageTable.Rows.LeftIndent = 0;
-            sVoltageTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
-            sVoltageTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
+            sVoltageTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
+            sVoltageTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
 
             var sVoltageRow = sVoltageTable.AddRow();
             sVoltageRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Nominal_voltage_);
@@ -467,20 +468,20 @@ namespace PQA_PC
             resVoltageTable.Borders.Right.Width = 0.5;
             resVoltageTable.Rows.LeftIndent = 0;
             // Column widths 60 + 35 + 35 + 35 + 25 = 190 mm, the full width of the section.
-            resVoltageTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(60)).Format.Alignment = ParagraphAlignment.Center;
-            var column = resVoltageTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(35));
+            resVoltageTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(60)).Format.Alignment = ParagraphAlignment.Center;
+            var column = resVoltageTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(35));
             column.Format.Alignment = ParagraphAlignment.Center;
             column.Format.Font.Name = font;
             column.Format.Font.Bold = true;
-            column = resVoltageTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(35));
+            column = resVoltageTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(35));
             column.Format.Alignment = ParagraphAlignment.Center;
             column.Format.Font.Name = font;
             column.Format.Font.Bold = true;
-            column = resVoltageTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(35));
+            column = resVoltageTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(35));
             column.Format.Alignment = ParagraphAlignment.Center;
             column.Format.Font.Name = font;
             column.Format.Font.Bold = true;
-            column = resVoltageTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(25));
+            column = resVoltageTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(25));
             column.Format.Alignment = ParagraphAlignment.Center;
             column.Format.Font.Name = font;
             column.Format.Font.Bold = true;
@@ -514,8 +515,8 @@ namespace PQA_PC
                 ? Report_ReportWorkerMethod_Fail
                 : Report_ReportWorkerMethod_Pass);
             resultRow.Cells[4].Format.Font.Color = (!reportData.VPass95)
-                ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c")
-                : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+                ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c")
+                : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             resultRow = resVoltageTable.AddRow();
             resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod__100__of_week__
@@ -533,8 +534,8 @@ namespace PQA_PC
                 ? Report_ReportWorkerMethod_Fail
                 : Report_ReportWorkerMethod_Pass);
             resultRow.Cells[4].Format.Font.Color = (!reportData.VPass100)
-                ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c")
-                : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+                ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c")
+                : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             section.AddParagraph("");
 
@@ -542,13 +543,13 @@ namespace PQA_PC
             image1.LockAspectRatio = true;
             // Charts span the text width: 210 - 10 - 10 = 190 mm. The aspect ratio is kept, so
             // height follows the bitmap.
-            image1.Width = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
+            image1.Width = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
             var image2 = section.AddImage(reportData.ImgVoltL2);
             image2.LockAspectRatio = true;
-            image2.Width = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
+            image2.Width = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
             var image3 = section.AddImage(reportData.ImgVoltL3);
             image3.LockAspectRatio = true;
-            image3.Width = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
+            image3.Width = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
             #endregion
 
             #region 깜빡임
@@ -567,8 +568,8 @@ namespace PQA_PC
             flickerTable.Borders.Left.Width = 0.5;
             flickerTable.Borders.Right.Width = 0.5;
             flickerTable.Rows.LeftIndent = 0;
-            flickerTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
-            flickerTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
+            flickerTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
+            flickerTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
 
             var flickerRow = flickerTable.AddRow();
             flickerRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Prameter_definition_);
@@ -590,20 +591,20 @@ namespace PQA_PC
             resFlickerTable.Borders.Left.Width = 0.5;
             resFlickerTable.Borders.Right.Width = 0.5;
             resFlickerTable.Rows.LeftIndent = 0;
-            resFlickerTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(60)).Format.Alignment = ParagraphAlignment.Center;
-            column = resFlickerTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(35));
+            resFlickerTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(60)).Format.Alignment = ParagraphAlignment.Center;
+            column = resFlickerTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(35));
             column.Format.Alignment = ParagraphAlignment.Center;
             column.Format.Font.Name = font;
             column.Format.Font.Bold = true;
-            column = resFlickerTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(35));
+            column = resFlickerTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(35));
             column.Format.Alignment = ParagraphAlignment.Center;
             column.Format.Font.Name = font;
             column.Format.Font.Bold = true;
-            column = resFlickerTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(35));
+            column = resFlickerTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(35));
             column.Format.Alignment = ParagraphAlignment.Center;
             column.Format.Font.Name = font;
             column.Format.Font.Bold = true;
-            column = resFlickerTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(25));
+            column = resFlickerTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(25));
             column.Format.Alignment = ParagraphAlignment.Center;
             column.Format.Font.Name = font;
             column.Format.Font.Bold = true;
@@ -627,18 +628,18 @@ namespace PQA_PC
             resultRow.Cells[2].AddParagraph(reportData.PltL2.ToString("#0.00"));
             resultRow.Cells[3].AddParagraph(reportData.PltL3.ToString("#0.00"));
             resultRow.Cells[4].AddParagraph((!reportData.PltPass) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-            resultRow.Cells[4].Format.Font.Color = (!reportData.PltPass) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+            resultRow.Cells[4].Format.Font.Color = (!reportData.PltPass) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             section.AddParagraph("");
             var image7 = section.AddImage(reportData.ImgPlt1);
             image7.LockAspectRatio = true;
-            image7.Width = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
+            image7.Width = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
             var image8 = section.AddImage(reportData.ImgPlt2);
             image8.LockAspectRatio = true;
-            image8.Width = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
+            image8.Width = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
             var image9 = section.AddImage(reportData.ImgPlt3);
             image9.LockAspectRatio = true;
-            image9.Width = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
+            image9.Width = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
             #endregion
 
             #region 전원 주파수
@@ -656,8 +657,8 @@ namespace PQA_PC
             freqTable.Borders.Left.Width = 0.5;
             freqTable.Borders.Right.Width = 0.5;
             freqTable.Rows.LeftIndent = 0;
-            freqTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
-            freqTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
+            freqTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
+            freqTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
 
             var freqrow = freqTable.AddRow();
             freqrow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Nominal_frequency_);
@@ -687,12 +688,12 @@ namespace PQA_PC
             resFreqTable.Borders.Left.Width = 0.5;
             resFreqTable.Borders.Right.Width = 0.5;
             resFreqTable.Rows.LeftIndent = 0;
-            resFreqTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(100)).Format.Alignment = ParagraphAlignment.Center;
-            column = resFreqTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50));
+            resFreqTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(100)).Format.Alignment = ParagraphAlignment.Center;
+            column = resFreqTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50));
             column.Format.Alignment = ParagraphAlignment.Center;
             column.Format.Font.Name = font;
             column.Format.Font.Bold = true;
-            column = resFreqTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(40));
+            column = resFreqTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(40));
             column.Format.Alignment = ParagraphAlignment.Center;
             column.Format.Font.Name = font;
             column.Format.Font.Bold = true;
@@ -711,18 +712,18 @@ namespace PQA_PC
             resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod__99_5__of_week__ + reportData.FreqLimit99_5Min.ToString("#0.00") + " Hz - " + reportData.FreqLimit99_5Max.ToString("#0.00") + " Hz");
             resultRow.Cells[1].AddParagraph(reportData.Freq00_5.ToString("#0.00") + " Hz ~ " + reportData.Freq99_5.ToString("#0.00") + " Hz");
             resultRow.Cells[2].AddParagraph((!reportData.FreqPass99_5) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass); ;
-            resultRow.Cells[2].Format.Font.Color = (!reportData.FreqPass99_5) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+            resultRow.Cells[2].Format.Font.Color = (!reportData.FreqPass99_5) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             resultRow = resFreqTable.AddRow();
             resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod__100__of_week__ + reportData.FreqLimit100Min.ToString("#0.00") + " Hz - " + reportData.FreqLimit100Max.ToString("#0.00") + " Hz");
             resultRow.Cells[1].AddParagraph(reportData.FreqMin.ToString("#0.00") + " Hz ~ " + reportData.FreqMax.ToString("#0.00") + " Hz");
             resultRow.Cells[2].AddParagraph((!reportData.FreqPass100) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass); ;
-            resultRow.Cells[2].Format.Font.Color = (!reportData.FreqPass100) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+            resultRow.Cells[2].Format.Font.Color = (!reportData.FreqPass100) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             section.AddParagraph("");
             var image4 = section.AddImage(reportData.ImgFreq);
             image4.LockAspectRatio = true;
-            image4.Width = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
+            image4.Width = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
 
             #endregion
 
@@ -740,8 +741,8 @@ namespace PQA_PC
             unbalanceTable.Borders.Left.Width = 0.5;
             unbalanceTable.Borders.Right.Width = 0.5;
             unbalanceTable.Rows.LeftIndent = 0;
-            unbalanceTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
-            unbalanceTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
+            unbalanceTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
+            unbalanceTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
 
             var unbalanceRow = unbalanceTable.AddRow();
             unbalanceRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Prameter_definition_);
@@ -763,12 +764,12 @@ namespace PQA_PC
             resUnbalanceTable.Borders.Left.Width = 0.5;
             resUnbalanceTable.Borders.Right.Width = 0.5;
             resUnbalanceTable.Rows.LeftIndent = 0;
-            resUnbalanceTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(80)).Format.Alignment = ParagraphAlignment.Center;
-            column = resUnbalanceTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(70));
+            resUnbalanceTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(80)).Format.Alignment = ParagraphAlignment.Center;
+            column = resUnbalanceTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(70));
             column.Format.Alignment = ParagraphAlignment.Center;
             column.Format.Font.Name = font;
             column.Format.Font.Bold = true;
-            column = resUnbalanceTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(40));
+            column = resUnbalanceTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(40));
             column.Format.Alignment = ParagraphAlignment.Center;
             column.Format.Font.Name = font;
             column.Format.Font.Bold = true;
@@ -787,12 +788,12 @@ namespace PQA_PC
             // The unbalance figure is printed as a bare number with two decimals.
             resultRow.Cells[1].AddParagraph(reportData.Uunb.ToString("#0.00"));
             resultRow.Cells[2].AddParagraph((!reportData.UunbPass) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass); ;
-            resultRow.Cells[2].Format.Font.Color = (!reportData.UunbPass) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+            resultRow.Cells[2].Format.Font.Color = (!reportData.UunbPass) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
 
             section.AddParagraph("");
             var image10 = section.AddImage(reportData.ImgUunb);
             image10.LockAspectRatio = true;
-            image10.Width = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
+            image10.Width = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
             #endregion
 
             // Harmonic pages are added only when the recording contains harmonic data. Otherwise
@@ -815,8 +816,8 @@ namespace PQA_PC
                 harmVoltageTable.Borders.Left.Width = 0.5;
                 harmVoltageTable.Borders.Right.Width = 0.5;
                 harmVoltageTable.Rows.LeftIndent = 0;
-                harmVoltageTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
-                harmVoltageTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
+                harmVoltageTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
+                harmVoltageTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
 
                 var harmVoltageRow = harmVoltageTable.AddRow();
                 harmVoltageRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Prameter_definition_);
@@ -844,33 +845,33 @@ namespace PQA_PC
                 harmOrderTable.Rows.LeftIndent = 0;
                 // Each of the three blocks is order, limit, value and result, 15 + 15 + 18.3 + 15
                 // = 63.3 mm. Three blocks make 189.9 mm, which fits the 190 mm width.
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15));
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15));
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15));
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
@@ -941,7 +942,7 @@ namespace PQA_PC
                         // U2, 2 for U3.
                         harmOrderTable.Rows[row].Cells[2].AddParagraph(reportData.HarmPer[0, order].ToString("0.00") + "%");
                         harmOrderTable.Rows[row].Cells[3].AddParagraph((!reportData.HarmPass[0, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                        harmOrderTable.Rows[row].Cells[3].Format.Font.Color = (!reportData.HarmPass[0, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+                        harmOrderTable.Rows[row].Cells[3].Format.Font.Color = (!reportData.HarmPass[0, order]) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                         row++;
                     }
                 }
@@ -955,7 +956,7 @@ namespace PQA_PC
                     harmOrderTable.Rows[row].Cells[5].AddParagraph(reportData.HarmLimit[order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[6].AddParagraph(reportData.HarmPer[0, order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[7].AddParagraph((!reportData.HarmPass[0, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                    harmOrderTable.Rows[row].Cells[7].Format.Font.Color = (!reportData.HarmPass[0, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+                    harmOrderTable.Rows[row].Cells[7].Format.Font.Color = (!reportData.HarmPass[0, order]) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                     row++;
                 }
 
@@ -969,7 +970,7 @@ namespace PQA_PC
                     harmOrderTable.Rows[row].Cells[9].AddParagraph(reportData.HarmLimit[order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[10].AddParagraph(reportData.HarmPer[0, order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[11].AddParagraph((!reportData.HarmPass[0, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                    harmOrderTable.Rows[row].Cells[11].Format.Font.Color = (!reportData.HarmPass[0, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+                    harmOrderTable.Rows[row].Cells[11].Format.Font.Color = (!reportData.HarmPass[0, order]) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                     row++;
                 }
                 #endregion
@@ -984,33 +985,33 @@ namespace PQA_PC
                 harmOrderTable.Borders.Left.Width = 0.5;
                 harmOrderTable.Borders.Right.Width = 0.5;
                 harmOrderTable.Rows.LeftIndent = 0;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15));
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15));
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15));
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
@@ -1071,7 +1072,7 @@ namespace PQA_PC
                         // This is the same layout as the U1 table, with phase index 1.
                         harmOrderTable.Rows[row].Cells[2].AddParagraph(reportData.HarmPer[1, order].ToString("0.00") + "%");
                         harmOrderTable.Rows[row].Cells[3].AddParagraph((!reportData.HarmPass[1, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                        harmOrderTable.Rows[row].Cells[3].Format.Font.Color = (!reportData.HarmPass[1, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+                        harmOrderTable.Rows[row].Cells[3].Format.Font.Color = (!reportData.HarmPass[1, order]) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                         row++;
                     }
                 }
@@ -1084,7 +1085,7 @@ namespace PQA_PC
                     harmOrderTable.Rows[row].Cells[5].AddParagraph(reportData.HarmLimit[order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[6].AddParagraph(reportData.HarmPer[1, order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[7].AddParagraph((!reportData.HarmPass[1, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                    harmOrderTable.Rows[row].Cells[7].Format.Font.Color = (!reportData.HarmPass[1, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+                    harmOrderTable.Rows[row].Cells[7].Format.Font.Color = (!reportData.HarmPass[1, order]) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                     row++;
                 }
 
@@ -1096,7 +1097,7 @@ namespace PQA_PC
                     harmOrderTable.Rows[row].Cells[9].AddParagraph(reportData.HarmLimit[order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[10].AddParagraph(reportData.HarmPer[1, order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[11].AddParagraph((!reportData.HarmPass[1, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                    harmOrderTable.Rows[row].Cells[11].Format.Font.Color = (!reportData.HarmPass[1, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+                    harmOrderTable.Rows[row].Cells[11].Format.Font.Color = (!reportData.HarmPass[1, order]) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                     row++;
                 }
 
@@ -1114,33 +1115,33 @@ namespace PQA_PC
                 harmOrderTable.Borders.Left.Width = 0.5;
                 harmOrderTable.Borders.Right.Width = 0.5;
                 harmOrderTable.Rows.LeftIndent = 0;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15));
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15));
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                column = harmOrderTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15));
+                column = harmOrderTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
@@ -1201,7 +1202,7 @@ namespace PQA_PC
                         // This is the same layout, with phase index 2.
                         harmOrderTable.Rows[row].Cells[2].AddParagraph(reportData.HarmPer[2, order].ToString("0.00") + "%");
                         harmOrderTable.Rows[row].Cells[3].AddParagraph((!reportData.HarmPass[2, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                        harmOrderTable.Rows[row].Cells[3].Format.Font.Color = (!reportData.HarmPass[2, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+                        harmOrderTable.Rows[row].Cells[3].Format.Font.Color = (!reportData.HarmPass[2, order]) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                         row++;
                     }
                 }
@@ -1214,7 +1215,7 @@ namespace PQA_PC
                     harmOrderTable.Rows[row].Cells[5].AddParagraph(reportData.HarmLimit[order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[6].AddParagraph(reportData.HarmPer[2, order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[7].AddParagraph((!reportData.HarmPass[2, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                    harmOrderTable.Rows[row].Cells[7].Format.Font.Color = (!reportData.HarmPass[2, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+                    harmOrderTable.Rows[row].Cells[7].Format.Font.Color = (!reportData.HarmPass[2, order]) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                     row++;
                 }
 
@@ -1226,7 +1227,7 @@ namespace PQA_PC
                     harmOrderTable.Rows[row].Cells[9].AddParagraph(reportData.HarmLimit[order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[10].AddParagraph(reportData.HarmPer[2, order].ToString("0.00") + "%");
                     harmOrderTable.Rows[row].Cells[11].AddParagraph((!reportData.HarmPass[2, order]) ? Report_ReportWorkerMethod_Fail : Report_ReportWorkerMethod_Pass);
-                    harmOrderTable.Rows[row].Cells[11].Format.Font.Color = (!reportData.HarmPass[2, order]) ? MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDocCore.DocumentObjectModel.Color.Parse("0xFF1B5E20");
+                    harmOrderTable.Rows[row].Cells[11].Format.Font.Color = (!reportData.HarmPass[2, order]) ? MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c") : MigraDoc.DocumentObjectModel.Color.Parse("0xFF1B5E20");
                     row++;
                 }
                 #endregion
@@ -1237,16 +1238,16 @@ namespace PQA_PC
                 // Unlike the other charts, the harmonic charts are stretched to a fixed 190 × 50
                 // mm, so three of them fit together.
                 image11.LockAspectRatio = false;
-                image11.Width = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
-                image11.Height = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50);
+                image11.Width = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
+                image11.Height = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50);
                 var image12 = section.AddImage(reportData.ImgH2);
                 image12.LockAspectRatio = false;
-                image12.Width = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
-                image12.Height = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50);
+                image12.Width = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
+                image12.Height = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50);
                 var image13 = section.AddImage(reportData.ImgH3);
                 image13.LockAspectRatio = false;
-                image13.Width = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
-                image13.Height = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50);
+                image13.Width = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
+                image13.Height = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50);
                 #endregion
                 #endregion
             }
@@ -1270,8 +1271,8 @@ namespace PQA_PC
                 IntharmVoltageTable.Borders.Left.Width = 0.5;
                 IntharmVoltageTable.Borders.Right.Width = 0.5;
                 IntharmVoltageTable.Rows.LeftIndent = 0;
-                IntharmVoltageTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
-                IntharmVoltageTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
+                IntharmVoltageTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
+                IntharmVoltageTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
 
                 var IntharmVoltageRow = IntharmVoltageTable.AddRow();
                 IntharmVoltageRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Prameter_definition_);
@@ -1296,27 +1297,27 @@ namespace PQA_PC
                 inHarmTable.Rows.LeftIndent = 0;
                 // Interharmonic blocks have no result column. Their width is 4 × (15 + 15 + 18.3)
                 // = 193.2 mm, slightly over the 190 mm text width.
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
@@ -1417,27 +1418,27 @@ namespace PQA_PC
                 inHarmTable.Borders.Left.Width = 0.5;
                 inHarmTable.Borders.Right.Width = 0.5;
                 inHarmTable.Rows.LeftIndent = 0;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
@@ -1535,27 +1536,27 @@ namespace PQA_PC
                 inHarmTable.Borders.Left.Width = 0.5;
                 inHarmTable.Borders.Right.Width = 0.5;
                 inHarmTable.Rows.LeftIndent = 0;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
-                column = inHarmTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(18.3));
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(15)).Format.Alignment = ParagraphAlignment.Center;
+                column = inHarmTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(18.3));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
@@ -1647,16 +1648,16 @@ namespace PQA_PC
                 section.AddParagraph(Report_ReportWorkerMethod_InterHarmonics_Chart).Style = "Title 1";
                 var image14 = section.AddImage(reportData.ImgIH1);
                 image14.LockAspectRatio = false;
-                image14.Width = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
-                image14.Height = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50);
+                image14.Width = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
+                image14.Height = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50);
                 var image15 = section.AddImage(reportData.ImgIH2);
                 image15.LockAspectRatio = false;
-                image15.Width = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
-                image15.Height = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50);
+                image15.Width = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
+                image15.Height = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50);
                 var image16 = section.AddImage(reportData.ImgIH3);
                 image16.LockAspectRatio = false;
-                image16.Width = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
-                image16.Height = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50);
+                image16.Width = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(210) - section.PageSetup.LeftMargin - section.PageSetup.RightMargin;
+                image16.Height = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50);
 
                 #endregion
             }
@@ -1679,8 +1680,8 @@ namespace PQA_PC
                 processTable.Borders.Right.Width = 0.5;
                 processTable.Rows.LeftIndent = 0;
 
-                processTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
-                processTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
+                processTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
+                processTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
 
                 var processRow = processTable.AddRow();
                 processRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Nominal_voltage_);
@@ -1721,12 +1722,12 @@ namespace PQA_PC
                 resultTable.Borders.Left.Width = 0.5;
                 resultTable.Borders.Right.Width = 0.5;
                 resultTable.Rows.LeftIndent = 0;
-                resultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(80)).Format.Alignment = ParagraphAlignment.Center;
-                column = resultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(55));
+                resultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(80)).Format.Alignment = ParagraphAlignment.Center;
+                column = resultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(55));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
-                column = resultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(55));
+                column = resultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(55));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
@@ -1764,7 +1765,7 @@ namespace PQA_PC
                 {
                     if (reportData.Interrupt[i] > 0)
                     {
-                        processRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
+                        processRow.Cells[i + 1].Format.Font.Color = MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c");
                     }
                 }
                 #endregion
@@ -1785,8 +1786,8 @@ namespace PQA_PC
                 resultTable.Borders.Left.Width = 0.5;
                 resultTable.Borders.Right.Width = 0.5;
                 resultTable.Rows.LeftIndent = 0;
-                resultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
-                resultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
+                resultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
+                resultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
 
                 resultRow = resultTable.AddRow();
                 resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Nominal_voltage_);
@@ -1825,28 +1826,28 @@ namespace PQA_PC
                 resultResultTable.Borders.Left.Width = 0.5;
                 resultResultTable.Borders.Right.Width = 0.5;
                 resultResultTable.Rows.LeftIndent = 0;
-                resultResultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(40)).Format.Alignment = ParagraphAlignment.Center;
-                column = resultResultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(30));
+                resultResultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(40)).Format.Alignment = ParagraphAlignment.Center;
+                column = resultResultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(30));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
 
-                column = resultResultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(30));
+                column = resultResultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(30));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
 
-                column = resultResultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(30));
+                column = resultResultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(30));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
 
-                column = resultResultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(30));
+                column = resultResultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(30));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
 
-                column = resultResultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(30));
+                column = resultResultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(30));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
@@ -1891,7 +1892,7 @@ namespace PQA_PC
                 {
                     if (reportData.Dip[i, 0] > 0)
                     {
-                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
+                        resultRow.Cells[i + 1].Format.Font.Color = MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c");
                     }
                 }
 
@@ -1907,7 +1908,7 @@ namespace PQA_PC
                 {
                     if (reportData.Dip[i, 1] > 0)
                     {
-                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
+                        resultRow.Cells[i + 1].Format.Font.Color = MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c");
                     }
                 }
 
@@ -1923,7 +1924,7 @@ namespace PQA_PC
                 {
                     if (reportData.Dip[i, 2] > 0)
                     {
-                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
+                        resultRow.Cells[i + 1].Format.Font.Color = MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c");
                     }
                 }
 
@@ -1939,7 +1940,7 @@ namespace PQA_PC
                 {
                     if (reportData.Dip[i, 3] > 0)
                     {
-                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
+                        resultRow.Cells[i + 1].Format.Font.Color = MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c");
                     }
                 }
 
@@ -1955,7 +1956,7 @@ namespace PQA_PC
                 {
                     if (reportData.Dip[i, 4] > 0)
                     {
-                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
+                        resultRow.Cells[i + 1].Format.Font.Color = MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c");
                     }
                 }
 
@@ -1977,8 +1978,8 @@ namespace PQA_PC
                 resultTable.Borders.Left.Width = 0.5;
                 resultTable.Borders.Right.Width = 0.5;
                 resultTable.Rows.LeftIndent = 0;
-                resultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
-                resultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
+                resultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
+                resultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Left;
 
                 resultRow = resultTable.AddRow();
                 resultRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_Nominal_voltage_);
@@ -2016,18 +2017,18 @@ namespace PQA_PC
                 resultResultTable.Borders.Right.Width = 0.5;
                 resultResultTable.Rows.LeftIndent = 0;
                 // Widths 70 + 3 × 40 = 190 mm.
-                resultResultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(70)).Format.Alignment = ParagraphAlignment.Center;
-                column = resultResultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(40));
+                resultResultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(70)).Format.Alignment = ParagraphAlignment.Center;
+                column = resultResultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(40));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
 
-                column = resultResultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(40));
+                column = resultResultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(40));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
 
-                column = resultResultTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(40));
+                column = resultResultTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(40));
                 column.Format.Alignment = ParagraphAlignment.Center;
                 column.Format.Font.Name = font;
                 column.Format.Font.Bold = true;
@@ -2056,21 +2057,7 @@ namespace PQA_PC
                 resultRow = resultResultTable.AddRow();
                 resultRow.Cells[0].AddParagraph("U ≥ 120");
                 // The first index of Swell is the duration band and the second is the level band:
-                // row 0 is U ≥ 120 and row 1 is 120 > U > 110.
-                resultRow.Cells[1].AddParagraph(reportData.Swell[0, 0].ToString());
-                resultRow.Cells[2].AddParagraph(reportData.Swell[1, 0].ToString());
-                resultRow.Cells[3].AddParagraph(reportData.Swell[2, 0].ToString());
-                for (var i = 0; i < 3; i++)
-                {
-                    if (reportData.Swell[i, 0] > 0)
-                    {
-                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
-                    }
-                }
-
-                //120 미만 110 초과
-                resultRow = resultResultTable.AddRow();
-                resultRow.Cells[0].AddParagraph("120 > U > 110");
+                // column 1 is U > 120 and column 0 is U ≤ 120 (ReportData), so this row prints column 1.
                 resultRow.Cells[1].AddParagraph(reportData.Swell[0, 1].ToString());
                 resultRow.Cells[2].AddParagraph(reportData.Swell[1, 1].ToString());
                 resultRow.Cells[3].AddParagraph(reportData.Swell[2, 1].ToString());
@@ -2078,7 +2065,21 @@ namespace PQA_PC
                 {
                     if (reportData.Swell[i, 1] > 0)
                     {
-                        resultRow.Cells[i + 1].Format.Font.Color = MigraDocCore.DocumentObjectModel.Color.Parse("0xFFb71c1c");
+                        resultRow.Cells[i + 1].Format.Font.Color = MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c");
+                    }
+                }
+
+                //120 미만 110 초과
+                resultRow = resultResultTable.AddRow();
+                resultRow.Cells[0].AddParagraph("120 > U > 110");
+                resultRow.Cells[1].AddParagraph(reportData.Swell[0, 0].ToString());
+                resultRow.Cells[2].AddParagraph(reportData.Swell[1, 0].ToString());
+                resultRow.Cells[3].AddParagraph(reportData.Swell[2, 0].ToString());
+                for (var i = 0; i < 3; i++)
+                {
+                    if (reportData.Swell[i, 0] > 0)
+                    {
+                        resultRow.Cells[i + 1].Format.Font.Color = MigraDoc.DocumentObjectModel.Color.Parse("0xFFb71c1c");
                     }
                 }
 
@@ -2127,18 +2128,18 @@ namespace PQA_PC
         static void SetDocHeaderFooter(Section section, ReportData rd)
         {
             // The footer logo is half of this width, 63 / 2 = 31.5 mm.
-            var docWidth = MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(63);
+            var docWidth = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(63);
 
             var headerTable = section.Headers.Primary.AddTable();
             headerTable.Style = "Table";
-            headerTable.Borders.Color = MigraDocCore.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 0);
+            headerTable.Borders.Color = MigraDoc.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 0);
             headerTable.Borders.Width = 0.25;
             headerTable.Borders.Left.Width = 0.5;
             headerTable.Borders.Right.Width = 0.5;
             headerTable.Rows.LeftIndent = 0;
             //230826 문서 폭 축소
-            headerTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
-            headerTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Right;
+            headerTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(50)).Format.Alignment = ParagraphAlignment.Left;
+            headerTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(140)).Format.Alignment = ParagraphAlignment.Right;
 
             var processRow = headerTable.AddRow();
             processRow.Cells[0].AddParagraph(Report_ReportWorkerMethod_EN50160_Report);
@@ -2151,15 +2152,15 @@ namespace PQA_PC
 
             var footerTable = section.Footers.Primary.AddTable();
             footerTable.Style = "Table";
-            footerTable.Borders.Color = MigraDocCore.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 0);
+            footerTable.Borders.Color = MigraDoc.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 0);
             footerTable.Borders.Width = 0.25;
             footerTable.Borders.Left.Width = 0.5;
             footerTable.Borders.Right.Width = 0.5;
             footerTable.Rows.LeftIndent = 0;
             //230826 문서 폭 축소
-            footerTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(75)).Format.Alignment = ParagraphAlignment.Left;
-            footerTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(40)).Format.Alignment = ParagraphAlignment.Center;
-            footerTable.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(75)).Format.Alignment = ParagraphAlignment.Right;
+            footerTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(75)).Format.Alignment = ParagraphAlignment.Left;
+            footerTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(40)).Format.Alignment = ParagraphAlignment.Center;
+            footerTable.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(75)).Format.Alignment = ParagraphAlignment.Right;
 
             processRow = footerTable.AddRow();
             // The footer reads "page / total pages". MigraDoc fills in the page fields at render
@@ -2203,7 +2204,7 @@ namespace PQA_PC
             style = document.Styles.AddStyle("Reference", "Normal");
             style.ParagraphFormat.SpaceBefore = "5mm";
             style.ParagraphFormat.SpaceAfter = "5mm";
-            style.ParagraphFormat.TabStops.AddTabStop("16cm", MigraDocCore.DocumentObjectModel.TabAlignment.Right);
+            style.ParagraphFormat.TabStops.AddTabStop("16cm", MigraDoc.DocumentObjectModel.TabAlignment.Right);
 
             // Heading1 style, used for section headings and the date.
             style = document.Styles.AddStyle("Title 1", "Normal");
@@ -2212,7 +2213,7 @@ namespace PQA_PC
             style.Font.Name = font;
             style.Font.Bold = true;
             style.Font.Size = 11;
-            style.Font.Color = MigraDocCore.DocumentObjectModel.Color.FromCmyk(100, 20, 0, 20);
+            style.Font.Color = MigraDoc.DocumentObjectModel.Color.FromCmyk(100, 20, 0, 20);
 
             // This style has no text of its own. Its bottom border draws a 1 pt dark grey line,
             // and the 15 pt space before sets the gap above it.

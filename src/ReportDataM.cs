@@ -12,6 +12,7 @@ using Deedle;
 
 namespace PQA_PC
 {
+	using MigraDoc = MigraDocCore;
 	public class ReportDataM
 	{
 		public RecordDock _recordDock;
@@ -448,8 +449,8 @@ namespace PQA_PC
 					// Millimetres are turned into points and then into pixels at 96 dpi. The cast
 					// applies to the point value before the multiply, so 262 mm ≈ 742.7 pt becomes
 					// 742 × 4/3 = 989 px.
-					bmpWidth = (int)MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(width).Point * 4 / 3;
-					bmpHeight = (int)MigraDocCore.DocumentObjectModel.Unit.FromMillimeter(height).Point * 4 / 3;
+					bmpWidth = (int)MigraDoc.DocumentObjectModel.Unit.FromMillimeter(width).Point * 4 / 3;
+					bmpHeight = (int)MigraDoc.DocumentObjectModel.Unit.FromMillimeter(height).Point * 4 / 3;
 					trendChart.Width = bmpWidth;
 					trendChart.Height = bmpHeight;
 
@@ -472,11 +473,12 @@ namespace PQA_PC
 					}
 
 					// The tag marks the control as an event chart so other chart code can
-					// recognise it.
+					// recognise it. It is set through ITrendChart, because TrendPlotControl's Tag
+					// hides Control.Tag.
 					if (seriesArr.Length != 0 && seriesArr[0] == ChartSeries.LogEvent)
 					{
 						// Trend Event 차트임을 구분하기 위해 UserControl에 태그를 달아놓음.
-						trendChart.Tag = "EVENT";
+						chart.Tag = "EVENT";
 					}
 
 					chart.SetGroupingMode(groupingMode);

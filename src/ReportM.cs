@@ -13,6 +13,7 @@ using System.Threading;
 
 namespace PQA_PC
 {
+    using MigraDoc = MigraDocCore;
     /// <summary>
     /// Worker function to construct and save the report PDF file of the analysis results.
     /// </summary>
@@ -105,7 +106,7 @@ namespace PQA_PC
                 var rd = new ReportDataM(_recordDock, progress, cancellationToken);
 
                 // 20% black is a light grey, used for the borders of the data tables.
-                MigraDocCore.DocumentObjectModel.Color col2 = MigraDocCore.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 20);
+                MigraDoc.DocumentObjectModel.Color col2 = MigraDoc.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 20);
 
                 var document = new Document();
 
@@ -395,23 +396,23 @@ namespace PQA_PC
 
                         row = table.AddRow();
                         row.Cells[0].AddParagraph(Resources.ReportDalleno_Dip);
-                        row.Cells[1].AddParagraph($"{_recordDock.RecordData.RecEvents.Where(x => x.Type == LogEventType.Dip).Count()}");
+                        row.Cells[1].AddParagraph($"{_recordDock.RecordData.RecEvents.Where(x => x.Type == LogEventType.Dip && x.InOut == LogEventInOut.Out).Count()}");
 
                         row = table.AddRow();
                         row.Cells[0].AddParagraph(Resources.ReportDalleno_Swell);
-                        row.Cells[1].AddParagraph($"{_recordDock.RecordData.RecEvents.Where(x => x.Type == LogEventType.Swell).Count()}");
+                        row.Cells[1].AddParagraph($"{_recordDock.RecordData.RecEvents.Where(x => x.Type == LogEventType.Swell && x.InOut == LogEventInOut.Out).Count()}");
 
                         row = table.AddRow();
                         row.Cells[0].AddParagraph(Resources.ReportDalleno_Interrupt);
-                        row.Cells[1].AddParagraph($"{_recordDock.RecordData.RecEvents.Where(x => x.Type == LogEventType.Interrupt).Count()}");
+                        row.Cells[1].AddParagraph($"{_recordDock.RecordData.RecEvents.Where(x => x.Type == LogEventType.Interrupt && x.InOut == LogEventInOut.Out).Count()}");
 
                         row = table.AddRow();
                         row.Cells[0].AddParagraph(Resources.ReportDalleno_Inrush);
-                        row.Cells[1].AddParagraph($"{_recordDock.RecordData.RecEvents.Where(x => x.Type == LogEventType.Inrush).Count()}");
+                        row.Cells[1].AddParagraph($"{_recordDock.RecordData.RecEvents.Where(x => x.Type == LogEventType.Inrush && x.InOut == LogEventInOut.Out).Count()}");
 
                         row = table.AddRow();
                         row.Cells[0].AddParagraph(Resources.ReportDalleno_Transient);
-                        row.Cells[1].AddParagraph($"{_recordDock.RecordData.RecEvents.Where(x => x.Type == LogEventType.Transient).Count()}");
+                        row.Cells[1].AddParagraph($"{_recordDock.RecordData.RecEvents.Where(x => x.Type == LogEventType.Transient && x.InOut == LogEventInOut.Out).Count()}");
                     }
                 }
 
@@ -869,7 +870,7 @@ namespace PQA_PC
             var table = section.Headers.Primary.AddTable();
 
             // CMYK 0,0,0,0 is white, so the header and footer table borders do not show.
-            var col1 = MigraDocCore.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 0);
+            var col1 = MigraDoc.DocumentObjectModel.Color.FromCmyk(0, 0, 0, 0);
             table.Style = "Table";
             table.Borders.Color = col1;
             table.Borders.Width = 0.25;
@@ -938,7 +939,7 @@ namespace PQA_PC
             // Create a new style called Table based on style Normal
             var style = document.Styles.AddStyle("Table", "Normal");
             // Table text is 9pt, one size step below the 11pt section titles.
-            style.Font.Size = (MigraDocCore.DocumentObjectModel.Unit)9;
+            style.Font.Size = (MigraDoc.DocumentObjectModel.Unit)9;
 
             // reference 주석 스타일
             var style2 = document.Styles.AddStyle("Reference", "Normal");
@@ -953,15 +954,15 @@ namespace PQA_PC
             style3.ParagraphFormat.SpaceAfter = "3mm";
             style3.Font.Name = font;
             style3.Font.Bold = true;
-            style3.Font.Size = (MigraDocCore.DocumentObjectModel.Unit)11;
+            style3.Font.Size = (MigraDoc.DocumentObjectModel.Unit)11;
             // Titles are printed in a red CMYK colour.
-            style3.Font.Color = MigraDocCore.DocumentObjectModel.Color.FromCmyk(0, 97, 92, 11);
+            style3.Font.Color = MigraDoc.DocumentObjectModel.Color.FromCmyk(0, 97, 92, 11);
 
             // 페이지 제목 좌단 가는 선
             var style4 = document.AddStyle("HorizontalRule", "Normal");
             var border = new Border();
             border.Width = "1pt";
-            border.Color = MigraDocCore.DocumentObjectModel.Colors.DarkGray;
+            border.Color = MigraDoc.DocumentObjectModel.Colors.DarkGray;
             style4.ParagraphFormat.Borders.Bottom = border;
             // Zero line spacing and 15pt space before make the rule paragraph a thin line that
             // sits below the preceding content.
@@ -1004,7 +1005,7 @@ namespace PQA_PC
                 cs = series;
             }
 
-            // GetChartImageStr returns an image source string for MigraDocCore. NaN leaves the axis
+            // GetChartImageStr returns an image source string for MigraDoc. NaN leaves the axis
             // limits unset, and GroupingMode.None gives a plain trend rather than a histogram.
             var image = a.section.AddImage(a.rd.GetChartImageStr(cs, null, double.NaN, double.NaN, double.NaN, a.resampleSec, LogTrend.GroupingMode.None));
 

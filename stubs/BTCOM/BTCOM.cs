@@ -1,4 +1,5 @@
-// Stands in for the BTCOM library: device scan and links over System.IO.Ports serial ports or loopback TCP endpoints.
+// Stands in for the BTCOM library: device scan and links over System.IO.Ports serial ports or loopback TCP endpoints;
+// also for Win32DeviceMgmt, the COM-port list that the Windows device registry gives.
 using System;
 using System.Collections.Generic;
 using System.IO;

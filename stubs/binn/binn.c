@@ -1,12 +1,6 @@
 /* Stand-in for the native binn 1.0 library: reads binn objects for the calls src/Binn.cs imports. */
 #include <stdint.h>
-#include <stdlib.h>
 #include <string.h>
-
-/* A handle from binn_open/binn_load. The getters also accept a plain pointer to a serialized
-   object, as the callers pass their buffers directly; the magic number tells the two apart. */
-#define BINN_MAGIC 0x1F22B11Fu
-typedef struct { uint32_t magic; int allocated; unsigned char *ptr; } binn;
 
 static uint64_t be(const unsigned char *p, int n) { uint64_t v = 0; while (n--) v = v << 8 | *p++; return v; }
 
@@ -16,14 +10,6 @@ static int rdsize(const unsigned char **p)
     int v = **p;
     if (v & 0x80) { v = (int)(be(*p, 4) & 0x7FFFFFFF); *p += 4; } else (*p)++;
     return v;
-}
-
-static const unsigned char *buf(void *obj)
-{
-    binn *b = obj;
-    if (!obj) return NULL;
-    if ((*(unsigned char *)obj & 0xE0) != 0xE0 && b->magic == BINN_MAGIC) return b->ptr;
-    return obj;
 }
 
 /* the byte after the value that starts at p */
@@ -43,10 +29,10 @@ static const unsigned char *skip(const unsigned char *p)
     }
 }
 
-/* the value stored under key in an object, or NULL */
+/* the value stored under key in an object (a pointer to its serialized bytes), or NULL */
 static const unsigned char *find(void *obj, const char *key)
 {
-    const unsigned char *p = buf(obj), *q, *end;
+    const unsigned char *p = obj, *q, *end;
     int size, count;
     size_t klen;
     if (!p || *p != 0xE2 || !key) return NULL;
@@ -118,28 +104,4 @@ void *binn_object_object(void *obj, const char *key)
 {
     const unsigned char *v = find(obj, key);
     return v && *v == 0xE2 ? (void *)v : NULL;
-}
-
-int binn_load(void *data, binn *value)
-{
-    if (!data || !value || (*(unsigned char *)data & 0xE0) != 0xE0) return 0;
-    value->magic = BINN_MAGIC;
-    value->allocated = 0;
-    value->ptr = data;
-    return 1;
-}
-
-binn *binn_open(void *data)
-{
-    binn *b = malloc(sizeof(binn));
-    if (b && !binn_load(data, b)) { free(b); return NULL; }
-    if (b) b->allocated = 1;
-    return b;
-}
-
-void binn_free(binn *item)
-{
-    if (!item || item->magic != BINN_MAGIC) return;
-    item->magic = 0;
-    if (item->allocated) free(item);
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -74,6 +75,15 @@ public class ReportTests : IDisposable
         return Good(c, i);
     }
 
+    /// <summary>Two U3 swells, each an IN and an OUT record: 125 % of 230 V for 2 s and 115 % for 0.3 s.</summary>
+    static IEnumerable<RecordGen.Event> Swells()
+    {
+        var t = RecordGen.T0.AddMinutes(20);
+        foreach (var (idx, worst, ms) in new[] { (10, 287.5f, 2000), (12, 264.5f, 300) })
+            foreach (var io in new[] { "IN", "OUT" })
+                yield return new RecordGen.Event { Idx = io == "IN" ? idx : idx + 1, Line = "U3", Type = "SWELL", Io = io, Val = worst, Worst = worst, Start = t.AddSeconds(idx), End = t.AddSeconds(idx).AddMilliseconds(ms) };
+    }
+
     [Fact]
     public void En50160ButtonWritesThePdfWithTheRecordsFigures()
     {
@@ -99,7 +109,8 @@ public class ReportTests : IDisposable
     [Fact]
     public void En50160PassFailFollowsItsLimitsAndTheDipTable()
     {
-        var rd = new ReportData(Open(Bad));
+        var dock = Open(Bad, Swells());
+        var rd = new ReportData(dock);
 
         Assert.Equal((230.0, 207.0, 253.0, 195.5), (rd.vn, Math.Round(rd.VLimit95Min, 1), Math.Round(rd.VLimit95Max, 1), Math.Round(rd.VLimit100Min, 1)));
         Assert.Equal((200.0, 203.0), (rd.VL1Min100, Math.Round(rd.VL1Min95, 3)));
@@ -112,13 +123,22 @@ public class ReportTests : IDisposable
         Assert.Equal((false, true, true, false), (rd.HarmPass[0, 5], rd.HarmPass[0, 3], rd.HarmPass[1, 5], rd.HarmPassAll));
         // the dip (1.775 s, worst 170.25 V = 74 % of 230 V) counts once, at its end, in 1-5 s x 70-80 %
         Assert.Equal((1, 1), (rd.DipAll, rd.Dip[3, 1]));
-        Assert.Equal((0, 0), (rd.SwellAll, rd.InterruptlAll));
+        // each swell counts once, at its end: 125 % for 2 s in 0.5-5 s x over 120 %, 115 % for 0.3 s in 10-500 ms x up to 120 %
+        Assert.Equal((2, 1, 1, 0), (rd.SwellAll, rd.Swell[1, 1], rd.Swell[0, 0], rd.InterruptlAll));
+        using (var modal = new RecordModal())
+        {
+            Ui.Click(dock, "toolStrip1", "EN50160 Report");
+            Assert.Empty(modal.Messages);
+        }
+        string text = PdfText(Made("Report_*.pdf"));
+        Assert.Contains("U ≥ 120 0 1 0 ", text);
+        Assert.Contains("120 > U > 110 1 0 0 ", text);
     }
 
     [Fact]
     public void MeasurementReportHoldsTheCheckedSectionsOnly()
     {
-        Open(Good);
+        var dock = Open(Good, Swells());
         Program.Settings["Report"]["CheckedItems"] = "chkMeasurementSettings,chkEventSummary,chkFrequency,chkAvg";
 
         _form.IconMenu.Activate();   // the home page's tab; the record window stays open
@@ -134,11 +154,22 @@ public class ReportTests : IDisposable
 
         string text = PdfText(Made("Report_*.pdf"));
         Assert.Contains("Measurement settings Connection 3P4W Nominal voltage 230.0 V Nominal frequency 50 Hz Interval 60s", text);
-        // here every dip and swell record counts, starts and ends alike
-        Assert.Contains("Interval data 30 Dip 2 Swell 1 Interrupt 0", text);
+        // each event counts once, at its end (the usual swell has only its start)
+        Assert.Contains("Interval data 30 Dip 1 Swell 2 Interrupt 0", text);
         Assert.Contains(" Frequency ", text);   // the chart section's title
         foreach (var absent in new[] { "Client information", "Instrument information", "Measurement information", "Voltage RMS" })
             Assert.DoesNotContain(absent, text);
+
+        // the Event section's chart: the U3 swells are blue markers
+        using (var png = ReportDataM.GetChartImage(dock, new[] { ChartSeries.LogEvent }, null, double.NaN, double.NaN, double.NaN, 0, 262, 93))
+        using (var bmp = new System.Drawing.Bitmap(png))
+        {
+            int blue = 0;
+            for (int x = 0; x < bmp.Width; x += 2)
+                for (int y = 0; y < bmp.Height; y += 2)
+                    if (bmp.GetPixel(x, y).ToArgb() == unchecked((int)0xFF0000FF)) blue++;
+            Assert.True(blue > 20, blue + " marker pixels");
+        }
     }
 
     [Fact]
@@ -185,12 +216,12 @@ public class ReportTests : IDisposable
 
     /// <summary>Writes a 30-record 3P4W card record, imports it and opens it as the record list's Load does;
     /// earlier reports are removed from ReportPath.</summary>
-    RecordDock Open(Func<int, int, float> value)
+    RecordDock Open(Func<int, int, float> value, IEnumerable<RecordGen.Event> moreEvents = null)
     {
         if (Directory.Exists(ReportPath))
             foreach (var f in Directory.GetFiles(ReportPath, "Report_*")) File.Delete(f);
         string id = Guid.NewGuid().ToString("N").Substring(0, 8);
-        var tpr = RecordImportTests.Import(RecordGen.Write(RecordImportTests.Card, "REP" + id, count: 30, session: "rep" + id, value: value));
+        var tpr = RecordImportTests.Import(RecordGen.Write(RecordImportTests.Card, "REP" + id, count: 30, session: "rep" + id, value: value, moreEvents: moreEvents));
         using (var modal = new RecordModal())
         {
             var dock = _form.LogListDock.LoadFromLocal(tpr);

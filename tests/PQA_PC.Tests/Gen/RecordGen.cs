@@ -51,12 +51,12 @@ public static class RecordGen
     /// Writes &lt;parent&gt;/&lt;name&gt;/&lt;name&gt;.* and returns what was written. minor 2, 3 or 4 picks the record
     /// layout (v1.3: 8 words after the values; v1.4: 1532-byte payload with its tail fields).
     /// badCrc: records whose CRC is written wrong; headerCrcOk false writes a wrong header CRC; spec: the
-    /// run's snapshot content (its wiring, serial and time are set from the record).
+    /// run's snapshot content (its wiring, serial and time are set from the record); moreEvents: events written after the three usual ones.
     /// </summary>
     public static Record Write(string parent, string name = "R0001", int count = 30, ushort major = 1, ushort minor = 2,
         ConnMode conn = ConnMode._3P4W, uint intervalSec = 60, string session = "Run", string serial = "SN0000000001",
         IEnumerable<int> badCrc = null, bool headerCrcOk = true, bool harmonics = true, bool events = true,
-        bool snapshot = true, SnapshotSpec spec = null, Func<int, int, float> value = null)
+        bool snapshot = true, SnapshotSpec spec = null, Func<int, int, float> value = null, IEnumerable<Event> moreEvents = null)
     {
         var r = new Record
         {
@@ -74,7 +74,7 @@ public static class RecordGen
             WriteRecords(Path.Combine(r.Folder, name + ".inh"), Header(r, "INH", true), r, Enumerable.Range(InhFirst, InhColumns), 2);
             WriteRecords(Path.Combine(r.Folder, name + ".iih"), Header(r, "IIH", true), r, Enumerable.Range(IihFirst, IihColumns), 2);
         }
-        if (events) WriteEvents(r);
+        if (events) WriteEvents(r, moreEvents);
         if (snapshot) WriteSnapshot(r, spec);
         return r;
     }
@@ -127,12 +127,13 @@ public static class RecordGen
     public static short RmsOffset(int k) => (short)(-100 + 20 * k);
     public static float RmsSample(int ch, int k) => ch < 3 ? 230 - 10 * k + ch : 5 + k + ch;
 
-    static void WriteEvents(Record r)
+    static void WriteEvents(Record r, IEnumerable<Event> more)
     {
         var t = r.Time(Math.Min(5, r.Count - 1));
         r.Events.Add(new Event { Idx = 7, Line = "U1", Type = "DIP", Io = "IN", Val = 180.5f, Worst = 170.25f, Start = t.AddMilliseconds(12345), End = t.AddMilliseconds(14120) });
         r.Events.Add(new Event { Idx = 8, Line = "U1", Type = "DIP", Io = "OUT", Val = 200.5f, Worst = 170.25f, Start = t.AddMilliseconds(12345), End = t.AddMilliseconds(14120) });
         r.Events.Add(new Event { Idx = 9, Line = "U2", Type = "SWELL", Io = "IN", Val = 260.5f, Worst = 270.75f, Start = t.AddSeconds(90), End = t.AddSeconds(91) });
+        r.Events.AddRange(more ?? new Event[0]);
         r.WaveIdx = 7;
         using (var w = new BinaryWriter(File.Create(Path.Combine(r.Folder, r.Name + ".evn"))))
             foreach (var e in r.Events)

@@ -117,7 +117,7 @@ public static class SnapshotGen
             .Add("FW Version", s.FwVersion).Add("HW Version", s.HwVersion).Add("SerialNo", s.SerialNo).ToArray();
         byte[] padded = new byte[(binn.Length + 3) / 4 * 4];
         binn.CopyTo(padded, 0);
-        return BitConverter.GetBytes(binn.Length).Concat(padded).Concat(BitConverter.GetBytes(Stm32Crc.Compute(padded))).ToArray();
+        return BitConverter.GetBytes(binn.Length).Concat(padded).Concat(BitConverter.GetBytes(RecordGen.Crc(padded))).ToArray();
     }
 
     /// <summary>.bin: tag (124), buffer (892), harmonics (4092), wave (Samples*16+4), each followed by its uint32 CRC.</summary>
@@ -142,7 +142,7 @@ public static class SnapshotGen
         for (int ch = 0; ch < 8; ch++)
             for (int i = 0; i < s.Samples; i++) w.Write(s.Raw(ch, i));
         return new[] { tag, buf, harm.ToArray(), wave.ToArray() }
-            .SelectMany(b => b.Concat(BitConverter.GetBytes(Stm32Crc.Compute(b)))).ToArray();
+            .SelectMany(b => b.Concat(BitConverter.GetBytes(RecordGen.Crc(b)))).ToArray();
     }
 
     static BinnWriter Obj(SnapshotSpec s, string name, string[] keys)
