@@ -17,7 +17,7 @@ namespace PQA_PC
         private SnapshotWave _wave;
         private Button _connButton;
         private Label _status;
-        public SnapshotData Bc { get; }
+        public SnapshotData Bc { get; private set; }
         public bool AutoRefresh { get; set; }
 
         public RemoteDock()
@@ -145,6 +145,8 @@ namespace PQA_PC
                                     // "...|14:05:09".
                                     Text = Properties.Resources.RemoteDock_DoBackgroundwork_실시간_연결됨 + "|" +
                                            sd.Result.Value.Time.ToString("HH:mm:ss");
+                                    // The report button reports the latest reading.
+                                    Bc = sd.Result;
                                     _meter.LoadData(sd.Result);
                                     _harm.LoadData(sd.Result);
                                     _wave.LoadData(sd.Result);

@@ -60,7 +60,8 @@ namespace PQA_PC
                         progress.Report((null, -1, $"{Properties.Resources.RemoteTransfer_WorkerMethod2_Downloading_file___} : {name}", 0));
                         await Program.MainForm.comm.GetSnapshot(path, progress, cancellationToken);
                         // This scans the whole transfer folder recursively after each snapshot.
-                        // Every .BIF found there is imported, not only the one just downloaded.
+                        // The folder is emptied after the import, so only the snapshot just
+                        // downloaded is found there.
                         var filesBif = Directory.GetFiles(Program.GetAppDataPath() + "\\transfer", "*.BIF", SearchOption.AllDirectories);
 
                         foreach (var fileBif in filesBif)
@@ -77,6 +78,9 @@ namespace PQA_PC
                                 await SnapshotListDock.ImportSanpshotSd(new object[] { fileBIN, fileBMP, fileBIF }, progress, cancellationToken);
                             }
                         }
+                        // Emptied as RemoteListDock does, so no snapshot is imported twice.
+                        foreach (var file in Directory.GetFiles(Program.GetAppDataPath() + "\\transfer", "*.*", SearchOption.AllDirectories))
+                            File.Delete(file);
                         // Unticking each item right after its import means that, if a later item
                         // fails or is cancelled, a second Import run repeats only the rest.
                         UncheckSnapshotByPath(fi.Tag.ToString());

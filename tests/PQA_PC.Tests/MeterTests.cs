@@ -66,9 +66,12 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
         var t = _card.Snaps[snap];
         string bif = Path.Combine(TestEnv.DataPath, "SNAPSHOT", Path.GetFileNameWithoutExtension(t.Bif) + ".bif");
         string tpr = Path.Combine(TestEnv.DataPath, "LOG", _card.Record.TprName);
+        // the realtime window's Transfer pane gets every snapshot ticked
+        var stems = (realtimeWindow ? _card.Snaps : new[] { t }).Select(x => Path.GetFileNameWithoutExtension(x.Bif)).ToList();
         try
         {
-            snaps.SetItemChecked(snap, true);
+            foreach (var item in Items(snaps).ToList().Where(i => stems.Contains(Path.GetFileNameWithoutExtension(i.Text))))
+                snaps.SetItemChecked(snaps.Items.IndexOf(item), true);
             records.SetItemChecked(0, true);
             using (var modal = new RecordModal())
             {
@@ -78,6 +81,8 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
             }
             foreach (var (card, ext) in new[] { (t.Bif, ".bif"), (t.Bin, ".bin"), (t.Bmp, ".bmp") })
                 Assert.Equal(File.ReadAllBytes(card), File.ReadAllBytes(Path.ChangeExtension(bif, ext)));
+            foreach (var stem in stems)   // each once
+                Assert.Single(Directory.GetFiles(Path.GetDirectoryName(bif), stem + "*.bif"));
             Pump(() => Comm.SnapshotListLocal.Any(i => (string)i.Tag == bif));
             Pump(() => Comm.RecordListLocal.Any(i => (string)i.Tag == tpr));
             using (var modal = new RecordModal())
@@ -91,7 +96,7 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
         }
         finally
         {
-            foreach (var f in Directory.GetFiles(Path.GetDirectoryName(bif), Path.GetFileNameWithoutExtension(bif) + "*").Append(tpr).Where(File.Exists))
+            foreach (var f in stems.SelectMany(stem => Directory.GetFiles(Path.GetDirectoryName(bif), stem + "*")).Append(tpr).Where(File.Exists))
                 File.Delete(f);
         }
     }
@@ -122,6 +127,25 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
         }
         finally { auto.Checked = false; }
         Assert.Equal(_card.Snaps.Select(s => s.Spec.Values["U1.RMS"]).OrderBy(v => v), seen.OrderBy(v => v));
+
+        // the report button (shown in the ko-KR culture) reports the last reading
+        Pump(ms: 1500);
+        var shown = Get<SnapshotData>(meter, "_data");
+        KrReport report = null;
+        using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+        {
+            timer.Tick += (s, e) =>
+            {
+                report = Application.OpenForms.OfType<KrReport>().FirstOrDefault(f => f.Visible);
+                if (report == null) return;
+                timer.Stop();
+                report.DialogResult = DialogResult.Cancel;
+            };
+            timer.Start();
+            Get<ToolStripButton>(dock, "toolStripButton1").PerformClick();
+        }
+        var rows = report.Rows.ToDictionary(r => r.Label, r => r.Value);
+        Assert.Equal((MeterCard.Serial, shown.Value.U1.Rms), ((string)rows["Serial No"], (float)rows["U1 RMS [V]"]));
     }
 
     [Theory]
