@@ -162,6 +162,7 @@ namespace BTCOM
     {
         private TcpClient client;
         private NetworkStream stream;
+        private readonly object readLock = new object();
 
         public TcpLink(DevInfo dev) { devInfo = dev; }
 
@@ -172,15 +173,13 @@ namespace BTCOM
             var hp = devInfo.Address.Substring(4);
             var colon = hp.LastIndexOf(':');
             client = new TcpClient();
+            // A blocking connect: under Mono an asynchronous one completes on a thread-pool thread,
+            // and the pool threads that Comm's workers keep busy can hold it back past any wait.
             try
             {
-                if (!client.ConnectAsync(hp.Substring(0, colon), int.Parse(hp.Substring(colon + 1))).Wait(2000))
-                {
-                    client.Close();
-                    return false;
-                }
+                client.Connect(hp.Substring(0, colon), int.Parse(hp.Substring(colon + 1)));
             }
-            catch (AggregateException)
+            catch (SocketException)
             {
                 client.Close();
                 return false;
@@ -192,23 +191,25 @@ namespace BTCOM
 
         public void Close() { client?.Close(); }
 
-        // A readable socket with nothing to read means the peer has closed.
+        // A readable socket with nothing to read means the peer has closed. Read takes the same lock,
+        // so that a reader on another thread cannot empty the socket between Poll and Available.
         public bool IsOpen
         {
             get
             {
-                try
-                {
-                    return client?.Client != null && client.Connected &&
-                           !(client.Client.Poll(0, SelectMode.SelectRead) && client.Client.Available == 0);
-                }
-                catch (ObjectDisposedException) { return false; }
-                catch (SocketException) { return false; }
+                lock (readLock)
+                    try
+                    {
+                        return client?.Client != null && client.Connected &&
+                               !(client.Client.Poll(0, SelectMode.SelectRead) && client.Client.Available == 0);
+                    }
+                    catch (ObjectDisposedException) { return false; }
+                    catch (SocketException) { return false; }
             }
         }
 
         public int BytesToRead => IsOpen ? client.Client.Available : 0;   // 0 once closed (a closed client keeps its disposed socket)
-        public int Read(byte[] buf, int off, int count) => stream.Read(buf, off, count);
+        public int Read(byte[] buf, int off, int count) { lock (readLock) return stream.Read(buf, off, count); }
         public void Write(byte[] buf, int off, int count) => stream.Write(buf, off, count);
     }
 

@@ -90,6 +90,9 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
                 _form.SnapshotListDock.OpenSnapshotLocal(bif);
                 Assert.Equal(t.Spec.Values["U1.RMS"], _form.SnapshotDock.Bc.Value.U1.Rms);
                 var record = _form.LogListDock.LoadFromLocal(tpr);
+                // as the program's loop does next: the lists move to the left edge now, not together
+                // with the list refresh that deleting the files below brings
+                Pump(() => _form.LogListDock.DockState == DockState.DockLeftAutoHide);
                 Assert.Equal((_card.Record.Session, _card.Record.Time(0)), (record.RecordData.RecInfo.SessionName, record.RecordData.RecInfo.StarTime));
                 Assert.Empty(modal.Messages);
             }
