@@ -252,9 +252,11 @@ namespace PQA_PC
                                 catch (Exception x)
                                 {
                                     // Reached when opening fails or the version parse throws.
-                                    // State may already read connected at this point, since it is
-                                    // not reset here.
+                                    // An opened link is closed and State is reset here.
                                     Trace.WriteLine("COM Port opening failed. Port: " + Device.devInfo.Name + " Exception: " + x.GetType().ToString());
+                                    if (State == CommState.BluetoothConnected)
+                                        Device.Close();
+                                    State = CommState.NotConnected;
                                     Device = null;
                                     return false;
                                 }
@@ -397,6 +399,9 @@ namespace PQA_PC
                         {
                             Trace.WriteLine("COM Port opening failed. Port: " + Device.devInfo.Name + " Exception: " +
                                             x.GetType().ToString());
+                            if (State == CommState.UsbConnected)
+                                Device.Close();
+                            State = CommState.NotConnected;
                             Device = null;
                             return false;
                         }

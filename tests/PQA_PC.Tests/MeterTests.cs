@@ -32,7 +32,7 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
     public void Dispose()
     {
         try { Comm.Disconnect(); }
-        finally { Comm.State = CommState.NotConnected; }   // a failed connect can leave the state set without a link
+        finally { Comm.State = CommState.NotConnected; }   // a test that fails midway can leave the state set
         foreach (var d in _form.dockPanel1.Contents.OfType<DockContent>().Where(d => d is RemoteListDock || d is RemoteDock || d is SnapshotDock || d is RecordDock).ToList())
             if (d.HideOnClose) d.Hide(); else d.Close();   // as a tab's close button does
         string transfer = Path.Combine(Program.GetAppDataPath(), "transfer");
@@ -155,6 +155,7 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
     [InlineData("1.2.2.0", true, false)]
     [InlineData("1.2.1.9", false, true)]    // below 1.2.2: refused with the update message
     [InlineData("1.2.2.0.1", false, false)] // not four parts: refused
+    [InlineData("1..2.0", false, false)]    // a part that is no number: refused
     public void ConnectNeedsAFourPartFirmwareOfAtLeast122(string fw, bool accepted, bool updateMessage)
     {
         using (var sim = new MeterProcess(_card.Root, "fw=" + fw))
