@@ -86,8 +86,6 @@ namespace PQA_PC
                 Trace.WriteLine("Starting debounce timer tick event processing");
                 debounceTimer.Stop();
                 UpdateFileLists();
-                logFileChanged = false;
-                snapshotFileChanged = false;
             };
             // One-shot, so each burst gives a single refresh.
             debounceTimer.AutoReset = false;
@@ -160,16 +158,18 @@ namespace PQA_PC
             // With no main form, or when already on the UI thread, the refresh runs directly.
             if (Program.MainForm?.InvokeRequired ?? false)
             {
-                // Invoke blocks the timer thread until the UI thread has refreshed, so the flags
-                // are cleared only afterwards.
+                // Invoke blocks the timer thread until the UI thread has refreshed. Each flag is
+                // cleared just before its refresh.
                 Program.MainForm?.Invoke(new Action(() => {
                     if (logFileChanged)
                     {
+                        logFileChanged = false;
                         Trace.WriteLine("Refreshing log list");
                         Program.MainForm?.LogListDock?.RefreshLocalList();
                     }
                     if (snapshotFileChanged)
                     {
+                        snapshotFileChanged = false;
                         Trace.WriteLine("Refreshing snapshot list");
                         Program.MainForm?.SnapshotListDock?.RefreshLocalList();
                     }
@@ -179,11 +179,13 @@ namespace PQA_PC
             {
                 if (logFileChanged)
                 {
+                    logFileChanged = false;
                     Trace.WriteLine("Refreshing log list");
                     Program.MainForm?.LogListDock?.RefreshLocalList();
                 }
                 if (snapshotFileChanged)
                 {
+                    snapshotFileChanged = false;
                     Trace.WriteLine("Refreshing snapshot list");
                     Program.MainForm?.SnapshotListDock?.RefreshLocalList();
                 }
@@ -197,9 +199,9 @@ namespace PQA_PC
             // While paused, events only set the WhilePaused flags and never start the timer.
             isPaused = true;
             debounceTimer.Stop();  // 타이머도 일시정지
-            // Only changes after this call count towards the refresh on Resume.
-            logChangedWhilePaused = false;
-            snapshotChangedWhilePaused = false;
+            // Changes still awaiting the debounced refresh carry over to the refresh on Resume.
+            logChangedWhilePaused = logFileChanged;
+            snapshotChangedWhilePaused = snapshotFileChanged;
         }
 
         public void Resume()
