@@ -1023,10 +1023,10 @@ namespace PQA_PC
                                             byte[] _inharm5th = BitConverter.GetBytes(inharm5th);
                                             byte[] _inintharm5th = BitConverter.GetBytes(inintharm5th);
                                             byte[] _inflagging = BitConverter.GetBytes(inflagging);
-                                            harm5thdata.Write(_insig1U1, 0, _insig1U1.Length);
-                                            intharm5thdata.Write(_insig2U1, 0, _insig2U1.Length);
-                                            sig1U1.Write(_inharm5th, 0, _inharm5th.Length);
-                                            sig2U1.Write(_inintharm5th, 0, _inintharm5th.Length);
+                                            harm5thdata.Write(_inharm5th, 0, _inharm5th.Length);
+                                            intharm5thdata.Write(_inintharm5th, 0, _inintharm5th.Length);
+                                            sig1U1.Write(_insig1U1, 0, _insig1U1.Length);
+                                            sig2U1.Write(_insig2U1, 0, _insig2U1.Length);
                                             flagging.Write(_inflagging, 0, _inflagging.Length);
                                             br2.BaseStream.Seek(curpos, SeekOrigin.Begin);
                                         }

@@ -99,6 +99,9 @@ public class RecordImportTests
         Assert.Equal(accepted, File.Exists(tpr));
         if (accepted)
             Assert.Equal(Enumerable.Range(0, r.Count).Select(i => r.Value((int)ChartSeries.U1Rms_Avg, i)), LogFileReader.GetSeriseData2(tpr, ChartSeries.U1Rms_Avg));
+        if (accepted && minor >= 4)   // the signalling voltages come from their own fields at the payload's end
+            foreach (var (k, s) in new[] { (0, ChartSeries.MsV1_U1), (1, ChartSeries.MsV2_U1) })
+                Assert.Equal(Enumerable.Range(0, r.Count).Select(i => RecordGen.TailValue(k, i)), LogFileReader.GetSeriseData2(tpr, s));
     }
 
     /// <summary>Opening a record drops (and deletes from the file) the series its wiring cannot have.</summary>

@@ -95,6 +95,10 @@ public static class RecordGen
         return block;
     }
 
+    /// <summary>v1.4 tail float k of record i, counted back from the interval words: 0 signalling 1 on U1 (end -32),
+    /// 1 signalling 2, 2 Pinst max, 3 5th harmonic, 4 5th interharmonic, 5 flagging (end -52).</summary>
+    public static float TailValue(int k, int i) => 100 * (k + 1) + i;
+
     static void WriteRecords(string path, byte[] header, Record r, IEnumerable<int> columns, int minor)
     {
         var cols = columns.ToArray();
@@ -112,7 +116,12 @@ public static class RecordGen
                 // flicker max), v1.4 counted back from the payload end
                 uint[] words = { Unix(r.Time(i)) - r.IntervalSec, 0, (uint)i, (uint)i / 10, 0, 0, 0 };
                 if (minor == 3) { foreach (var v in words) p.Write(v); p.Write(0.5f); }
-                if (minor >= 4) { p.Seek(size - 28, SeekOrigin.Begin); foreach (var v in Enumerable.Reverse(words)) p.Write(v); }
+                if (minor >= 4)
+                {
+                    p.Seek(size - 52, SeekOrigin.Begin);
+                    for (int k = 5; k >= 0; k--) p.Write(TailValue(k, i));
+                    foreach (var v in Enumerable.Reverse(words)) p.Write(v);
+                }
                 w.Write(payload);
                 w.Write(Crc(payload) ^ (r.BadCrc.Contains(i) && path.EndsWith(".inp") ? 1u : 0u));
             }
