@@ -566,7 +566,7 @@ public class LogListDock : DockContent
             return;
         }
 
-        // The list is not refreshed after a rename; MoveTo throws if the target name already
+        // The list is rescanned after a rename; MoveTo throws if the target name already
         // exists or is not valid.
         var fi = new FileInfo((listBoxLogLocal.SelectedItem as ListViewItem).Tag as string);
 
@@ -582,7 +582,16 @@ public class LogListDock : DockContent
         if (renameDialog.ShowDialog() == DialogResult.OK)
         {
             var newFileName = Path.Combine(fi.DirectoryName, inputBox.Text + fi.Extension);
-            fi.MoveTo(newFileName);
+            try
+            {
+                fi.MoveTo(newFileName);
+            }
+            catch (IOException ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+
+            RefreshLocalList();
         }
     }
 
@@ -613,7 +622,10 @@ public class LogListDock : DockContent
     {
         if (MessageBox.Show(Resources.LogListDock_button3_Click_Are_you_sure_you_want_to_delete_, "",
             MessageBoxButtons.YesNo) == DialogResult.Yes)
+        {
             fi.Delete();
+            RefreshLocalList();
+        }
     }
 
     private void DeleteNonTprFile(FileInfo fi)
