@@ -965,11 +965,13 @@ namespace PQA_PC
                         var fi = new FileInfo(str);
                         if (fi.Exists)
                         {
-                            logFiles.Add(new ListViewItem()
+                            var item = new ListViewItem()
                             {
                                 Text = Path.GetFileName(fi.FullName),
                                 Tag = fi.FullName
-                            });
+                            };
+                            // The bound list is changed on the UI thread, so the list box is updated there.
+                            Invoke(new Action(() => logFiles.Add(item)));
                             Trace.WriteLine(@"Found INP file: " + (dirInfo.FullName + "\\" + dir.Name + "\\" + dir.Name + ".inp"));
                         }
                     }
