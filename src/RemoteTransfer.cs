@@ -137,8 +137,8 @@ namespace PQA_PC
         }
         public void DisconnectCallback()
         {
-            listBox1.Items.Clear();
-            listBox2.Items.Clear();
+            ((BindingSource)listBox1.DataSource).Clear();
+            ((BindingSource)listBox2.DataSource).Clear();
         }
 
         private void listBox1_MouseDoubleClick(object sender, MouseEventArgs e)
