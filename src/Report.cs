@@ -2047,7 +2047,7 @@ namespace PQA_PC
                 resultRow = resultResultTable.AddRow();
                 resultRow.Cells[1].AddParagraph("10 ≤ t ≤ 500");
                 resultRow.Cells[2].AddParagraph("500 ≤ t ≤ 5000");
-                resultRow.Cells[3].AddParagraph("5000 ≤ t ≤ 1000");
+                resultRow.Cells[3].AddParagraph("5000 ≤ t ≤ 60000");
                 resultRow.VerticalAlignment = VerticalAlignment.Center;
                 resultRow.Format.Font.Name = font;
                 resultRow.Format.Font.Bold = true;
