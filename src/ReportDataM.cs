@@ -263,8 +263,8 @@ namespace PQA_PC
 							IntHarmPer[ui, ih] = Percentile(medianSeries.Values.ToArray(), 0.95f) / vn * 100;
 							// The average and maximum are taken over the same 600-second bucket
 							// means as the percentile, not over the raw samples.
-							IntHarmAvgPer[ui, ih] = medianSeries.Values.Average() / vn * 100;
-							IntHarmMaxPer[ui, ih] = medianSeries.Values.Max() / vn * 100;
+							IntHarmAvgPer[ui, ih] = medianSeries.Values.DefaultIfEmpty().Average() / vn * 100;
+							IntHarmMaxPer[ui, ih] = medianSeries.Values.DefaultIfEmpty().Max() / vn * 100;
 						}
 					}
 				}
@@ -275,7 +275,7 @@ namespace PQA_PC
 					if (evt.InOut == LogEventInOut.In)
 					{
 						// Duration in milliseconds, used for all the interval bins below.
-						int period = evt.Period.Milliseconds;
+						int period = (int)evt.Period.TotalMilliseconds;
 						int seqPerU1 = 0;
 						int seqPerU2 = 0;
 						int seqPerU3 = 0;
@@ -375,7 +375,7 @@ namespace PQA_PC
 									break;
 								}
 
-								if (swell <= 120) //~120%
+								if (swell >= 120) //120%~
 								{
 									seqPerU2 = 0;
 								}
