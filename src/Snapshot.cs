@@ -224,6 +224,8 @@ namespace PQA_PC
                     // Parsed fields are read in place from this unmanaged copy, so it must hold
                     // the whole payload while the readers below run.
                     IntPtr p = Marshal.AllocHGlobal(size);
+                    try
+                    {
                     Marshal.Copy(bin, 0, p, size);
                     IntPtr obj = p;
 
@@ -242,6 +244,11 @@ namespace PQA_PC
                     // Blank serial numbers are replaced with a fixed placeholder so titles always
                     // show a value.
                     if (string.IsNullOrEmpty(bc.SerialNo)) bc.SerialNo = "KR0000000000";
+                    }
+                    finally
+                    {
+                        Marshal.FreeHGlobal(p);
+                    }
                 }
             }
             catch
@@ -276,6 +283,8 @@ namespace PQA_PC
                 }
 
                 IntPtr p = Marshal.AllocHGlobal(size);
+                try
+                {
                 Marshal.Copy(bin, 0, p, size);
                 IntPtr obj = p;
 
@@ -292,6 +301,11 @@ namespace PQA_PC
                 bc.HwVersion = Binn.binn_object_uint8(obj, "HW Version");
                 bc.SerialNo = Marshal.PtrToStringAnsi(Binn.binn_object_str(obj, "SerialNo"));
                 if (string.IsNullOrEmpty(bc.SerialNo)) bc.SerialNo = "KR0000000000";
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(p);
+                }
             }
             catch
             {
