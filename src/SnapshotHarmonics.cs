@@ -829,9 +829,8 @@ namespace PQA_PC
         }
 
         /// <summary>
-        /// Integer-only labels: THD, DC, 5, 10, … 50. The resize and export paths re-apply these to
-        /// every subplot, so after that an interharmonic chart shows integer labels rather than
-        /// ".5".
+        /// Integer-only labels: THD, DC, 5, 10, … 50. The resize and export paths use the
+        /// grouped-bar labels instead, so an interharmonic chart keeps its ".5" labels.
         /// </summary>
         private static void SetupCustomXAxisLabels(ScottPlot.Plot plot)
         {
@@ -1142,8 +1141,8 @@ namespace PQA_PC
         }
 
         /// <summary>
-        /// The handler runs on every resize and re-applies the integer X labels and the -3..51
-        /// limits.
+        /// The handler runs on every resize and re-applies the X labels for the current mode and
+        /// the -3..51 limits.
         /// </summary>
         private void formsPlot_Resize(object sender, EventArgs e)
         {
@@ -1255,7 +1254,7 @@ namespace PQA_PC
                     foreach (ScottPlot.Plot plot in formsPlot.Multiplot.GetPlots())
                     {
                         // Setup custom X-axis labels for grouped bars
-                        SetupCustomXAxisLabels(plot);
+                        SetupCustomXAxisLabelsForGroupedBars(plot, _harmonicsMode);
                     }
                 }
 
@@ -1715,7 +1714,8 @@ namespace PQA_PC
             }
             else if (tag == "_showV" || tag == "_showA")
             {
-                // Refresh chart when voltage/current display options change
+                // Refresh datagrid and chart when voltage/current display options change
+                InitDatagrid();
                 InitChart(
                     formsPlot,
                     _data,
