@@ -861,6 +861,7 @@ namespace PQA_PC{
             if (_recordDock.RecordData.IsIncludeHarm)
             {
                 _cmsAddSeries.MenuItems.Add(miHarmonics);
+                _cmsAddSeries.MenuItems.Add(miPhases);
             }
             // This is checked separately from IsIncludeHarm, so a recording can show
             // inter-harmonics without harmonics, or the other way round.
