@@ -20,14 +20,14 @@ namespace PQA_PC
         {
             var selectAll = new System.Windows.Forms.MenuItem("1,3...11 th", (a, b) =>
             {
-                // Offsets 4, 10, 16, 22, 28 and 34 are the Avg slot (order*3+2) of orders 1, 3, 5,
+                // Offsets 5, 11, 17, 23, 29 and 35 are the Avg slot (order*3+2) of orders 1, 3, 5,
                 // 7, 9 and 11.
-                AddSeries((ChartSeries)start + 4);
-                AddSeries((ChartSeries)start + 10);
-                AddSeries((ChartSeries)start + 16);
-                AddSeries((ChartSeries)start + 22);
-                AddSeries((ChartSeries)start + 28);
-                AddSeries((ChartSeries)start + 34);
+                AddSeries((ChartSeries)start + 5);
+                AddSeries((ChartSeries)start + 11);
+                AddSeries((ChartSeries)start + 17);
+                AddSeries((ChartSeries)start + 23);
+                AddSeries((ChartSeries)start + 29);
+                AddSeries((ChartSeries)start + 35);
                 RefreshChart();
             });
             tsmiU1harm.MenuItems.Add(selectAll);
@@ -95,12 +95,12 @@ namespace PQA_PC
             {
                 // Same Avg offsets as the harmonic shortcut, for orders 1 to 11 in steps of two;
                 // the labels show these as 1.5 to 11.5.
-                AddSeries((ChartSeries)start + 4);
-                AddSeries((ChartSeries)start + 10);
-                AddSeries((ChartSeries)start + 16);
-                AddSeries((ChartSeries)start + 22);
-                AddSeries((ChartSeries)start + 28);
-                AddSeries((ChartSeries)start + 34);
+                AddSeries((ChartSeries)start + 5);
+                AddSeries((ChartSeries)start + 11);
+                AddSeries((ChartSeries)start + 17);
+                AddSeries((ChartSeries)start + 23);
+                AddSeries((ChartSeries)start + 29);
+                AddSeries((ChartSeries)start + 35);
                 RefreshChart();
             });
             tsmiU1Intharm.MenuItems.Add(selectAll);
@@ -430,8 +430,9 @@ namespace PQA_PC
                         new System.Windows.Forms.TableLayoutPanelCellPosition(0, row + length - 1));
                     length++;
                 }
-                // Removing the plottable and the row does not clear _fullDataCache, so re-adding
-                // the same series reuses the cached data.
+                // Removing the plottable and the row also clears the series from _fullDataCache,
+                // so re-adding the same series loads its data into the new plottable.
+                _fullDataCache.Remove(targetSeries);
                 _recordDock.SelectedSeries.Remove(targetSeries);
                 tableLayoutPanel1.Controls.Remove(((System.Windows.Forms.Button)sender).Parent);
                 _formsPlot.Refresh();

@@ -89,6 +89,23 @@ public class RecordWindowTests : IClassFixture<RecordWindowFixture>
         Assert.Contains(ChartSeries.P2_Avg, Dock.SelectedSeries);
     }
 
+    [Fact]
+    public void ASeriesRemovedWithItsRowButtonAndAddedBackHoldsItsData()
+    {
+        var chart = Ui.Charts(Ui.Content<LogTrend>(Dock)).First(c => c.GetSeriesPlottables().ContainsKey(ChartSeries.U1Rms_Avg));
+        var row = Ui.Get<TableLayoutPanel>(chart, "tableLayoutPanel1").Controls.Cast<Control>().Single(p => Equals(p.Tag, ChartSeries.U1Rms_Avg));
+        var remove = row.Controls.OfType<Button>().Single(b => b.Text == "✖");
+        Dock.Activate();                                  // the trend tab in front, so the row's button can be clicked
+        Ui.Content<LogTrend>(Dock).Activate();
+        RecordModal.Pump(() => remove.Visible);
+        remove.PerformClick();
+        Assert.DoesNotContain(ChartSeries.U1Rms_Avg, chart.GetSeriesPlottables().Keys);
+        var menu = Ui.Get<ContextMenu>(chart, "_cmsAddSeries");   // Voltage > U RMS > U1 > Avg
+        MenuItem Item(Menu m, string text) => m.MenuItems.Cast<MenuItem>().Single(i => i.Text == text);
+        Item(Item(Item(Item(menu, "Voltage"), "U RMS"), "U1"), "Avg").PerformClick();
+        AssertHolds(chart, ChartSeries.U1Rms_Min, ChartSeries.U1Rms_Max, ChartSeries.U1Rms_Avg);
+    }
+
     void AssertHolds(TrendPlotControl chart, params ChartSeries[] series)
     {
         var xs = Enumerable.Range(0, Rec.Count).Select(i => Rec.Time(i).ToOADate());
