@@ -446,6 +446,7 @@ namespace PQA_PC
                 using (var memoryStream = new MemoryStream())
                 {
                     var currentLimits = _formsPlot.Plot.Axes.GetLimits();
+                    var originalScaleFactor = _formsPlot.Plot.ScaleFactor;
 
                     // Save as temporary PNG
                     var tempPngPath = Path.GetTempFileName() + ".png";
@@ -481,6 +482,7 @@ namespace PQA_PC
                     }
                     finally
                     {
+                        _formsPlot.Plot.ScaleFactor = originalScaleFactor;
                         // Clean up temporary file
                         try
                         {
@@ -1116,7 +1118,7 @@ namespace PQA_PC
                     resampledTimes = new List<DateTime>();
                     resampledValues = new List<float>();
                     
-                    var timeRange = (eventData.Keys.First(), eventData.Keys.Last());
+                    var timeRange = (startTime, endTime);
                     var intervalSec = resampleSec;
                     // The count of whole intervals in the span, with the loop including both ends.
                     // For example, a 3600 s span at 600 s gives 6, so the loop yields 7 points
