@@ -806,7 +806,8 @@ namespace PQA_PC
                             var currentTime = DateTime.FromOADate(mouseCoords.X);
                             
                             // Calculate incremental time delta (cumulative from start)
-                            var timeDelta = currentTime - _panStartTime.Value;
+                            var panStartCoords = _formsPlot.Plot.GetCoordinates(_panStartPoint.Value.X, _panStartPoint.Value.Y);
+                            var timeDelta = currentTime - DateTime.FromOADate(panStartCoords.X);
                             
                             // Apply incremental time delta to original range
                             var (startTime, endTime) = _panOriginalTimeRange.Value;
