@@ -152,9 +152,12 @@ namespace PQA_PC
                 // Reset timer when value update occur
                 if (procVal != val)
                 {
-                    timer1.Stop();
-                    timer1.Interval = 3000;
-                    timer1.Start();
+                    Invoke(new MethodInvoker(() =>
+                    {
+                        timer1.Stop();
+                        timer1.Interval = 3000;
+                        timer1.Start();
+                    }));
                     // Buffer real val data
                     procVal = val;
                 }
