@@ -277,8 +277,8 @@ namespace PQA_PC
                     var ser = new Series<DateTime, float>(wave3.Values, data).Where(x => x.Key >= sdt && x.Key <= edt)
                         .ResampleEquivalence(x => (x.Ticks / TimeSpan.TicksPerSecond) / (calcResampleSec), x => x.Values.Average());
                     IntHarmPer[i, j] = Percentile(ser.Values.ToArray(), 0.95f) / vn * 100 /* 퍼센트 단위로 변경 */;
-                    IntHarmAvgPer[i, j] = ser.Values.Average() / vn * 100;
-                    IntHarmMaxPer[i, j] = ser.Values.Max() / vn * 100;
+                    IntHarmAvgPer[i, j] = ser.Values.DefaultIfEmpty().Average() / vn * 100;
+                    IntHarmMaxPer[i, j] = ser.Values.DefaultIfEmpty().Max() / vn * 100;
                 }
             }
             #endregion
