@@ -19,7 +19,7 @@ namespace PQA_PC
 {
     public partial class TrendPlotControl : UserControl, ITrendChart
     {
-        #region Fix EventLog
+        #region Signal and Event Marker Updates
         /// <summary>
         /// Update XY data of SignalXY while preserving style
         /// </summary>
