@@ -1217,11 +1217,11 @@ namespace PQA_PC
                 return false;
             
             // Harmonic voltage/current 시리즈는 헤더에 Harmonic 블록이 있어야 함
-            if ((int)series >= 512 && (int)series < 3266 && !_recordDock.RecordData.IsIncludeHarm)
+            if (series >= ChartSeries.Harm_U1_00_Min && series < ChartSeries.IntHarm_U1_00_Min && !_recordDock.RecordData.IsIncludeHarm)
                 return false;
             
             // Interharmonic 시리즈는 헤더에 Interharmonic 블록이 있어야 함
-            if ((int)series >= 3266 && !_recordDock.RecordData.IsIncludeIntHarm)
+            if (series >= ChartSeries.IntHarm_U1_00_Min && !_recordDock.RecordData.IsIncludeIntHarm)
                 return false;
             
             return true;

@@ -769,15 +769,15 @@ namespace PQA_PC{
             // The base numbers rise in equal steps of 306 from one parent to the next, for example
             // 818 - 512 = 306. Any new parent or a change in step has to keep these values in line
             // with what AddSubItemHarm expects.
-            AddSubItemHarm(U1_Harmonics, 512);
-            AddSubItemHarm(U2_Harmonics, 818);
-            AddSubItemHarm(U3_Harmonics, 1124);
-            AddSubItemHarm(I1_Harmonics, 1430);
-            AddSubItemHarm(I2_Harmonics, 1736);
-            AddSubItemHarm(I3_Harmonics, 2042);
-            AddSubItemHarm(P1_Harmonics, 2348);
-            AddSubItemHarm(P2_Harmonics, 2654);
-            AddSubItemHarm(P3_Harmonics, 2960);
+            AddSubItemHarm(U1_Harmonics, ChartSeries.Harm_U1_00_Min);
+            AddSubItemHarm(U2_Harmonics, ChartSeries.Harm_U2_00_Min);
+            AddSubItemHarm(U3_Harmonics, ChartSeries.Harm_U3_00_Min);
+            AddSubItemHarm(I1_Harmonics, ChartSeries.Harm_I1_00_Min);
+            AddSubItemHarm(I2_Harmonics, ChartSeries.Harm_I2_00_Min);
+            AddSubItemHarm(I3_Harmonics, ChartSeries.Harm_I3_00_Min);
+            AddSubItemHarm(P1_Harmonics, ChartSeries.Harm_P1_00_Min);
+            AddSubItemHarm(P2_Harmonics, ChartSeries.Harm_P2_00_Min);
+            AddSubItemHarm(P3_Harmonics, ChartSeries.Harm_P3_00_Min);
 
             // These parents start empty and are filled by AddSubItemPhase.
             var U1_Phase = new MenuItem("U1 Phase");
@@ -793,9 +793,9 @@ namespace PQA_PC{
             // Each phase base lies 153 above the harmonic base of the same quantity (665 = 512 +
             // 153). Like the harmonic bases, they rise in steps of 306 (971 - 665 = 306). Harmonic
             // and phase bases therefore alternate in blocks of 153.
-            AddSubItemPhase(U1_Phase, 665); AddSubItemPhase(U2_Phase, 971); AddSubItemPhase(U3_Phase, 1277);
-            AddSubItemPhase(I1_Phase, 1583); AddSubItemPhase(I2_Phase, 1889); AddSubItemPhase(I3_Phase, 2195);
-            AddSubItemPhase(P1_Phase, 2501); AddSubItemPhase(P2_Phase, 2807); AddSubItemPhase(P3_Phase, 3113);
+            AddSubItemPhase(U1_Phase, ChartSeries.Phase_U1_00_Min); AddSubItemPhase(U2_Phase, ChartSeries.Phase_U2_00_Min); AddSubItemPhase(U3_Phase, ChartSeries.Phase_U3_00_Min);
+            AddSubItemPhase(I1_Phase, ChartSeries.Phase_I1_00_Min); AddSubItemPhase(I2_Phase, ChartSeries.Phase_I2_00_Min); AddSubItemPhase(I3_Phase, ChartSeries.Phase_I3_00_Min);
+            AddSubItemPhase(P1_Phase, ChartSeries.Phase_P1_00_Min); AddSubItemPhase(P2_Phase, ChartSeries.Phase_P2_00_Min); AddSubItemPhase(P3_Phase, ChartSeries.Phase_P3_00_Min);
 
             // Inter-harmonic parents exist only for U and I. No P entries are created here.
             var U1_IntHarmonics = new MenuItem("U1 Inter-Harmonics");
@@ -807,8 +807,8 @@ namespace PQA_PC{
 
             // Inter-harmonic bases continue right after the last phase base (3266 = 3113 + 153)
             // and rise in steps of 153 (3419 - 3266 = 153), not 306.
-            AddSubItemIntHarm(U1_IntHarmonics, 3266); AddSubItemIntHarm(U2_IntHarmonics, 3419); AddSubItemIntHarm(U3_IntHarmonics, 3572);
-            AddSubItemIntHarm(I1_IntHarmonics, 3725); AddSubItemIntHarm(I2_IntHarmonics, 3878); AddSubItemIntHarm(I3_IntHarmonics, 4031);
+            AddSubItemIntHarm(U1_IntHarmonics, ChartSeries.IntHarm_U1_00_Min); AddSubItemIntHarm(U2_IntHarmonics, ChartSeries.IntHarm_U2_00_Min); AddSubItemIntHarm(U3_IntHarmonics, ChartSeries.IntHarm_U3_00_Min);
+            AddSubItemIntHarm(I1_IntHarmonics, ChartSeries.IntHarm_I1_00_Min); AddSubItemIntHarm(I2_IntHarmonics, ChartSeries.IntHarm_I2_00_Min); AddSubItemIntHarm(I3_IntHarmonics, ChartSeries.IntHarm_I3_00_Min);
 
             MenuItem U, I ;
             // Both single-phase modes, _1P2W and _1P3W, take the else branch. Every other

@@ -424,10 +424,10 @@ namespace PQA_PC
                 // values and later show as zero bars.
                 if (values == null || values.Count == 0) return;
                 
-                // For voltage/current dip values, take absolute value
-                if ((int)seriesType >= 216 && (int)seriesType <= 239) // MsVx_Uxx
+                // For power factor and DPF values, take absolute value
+                if (seriesType >= ChartSeries.PF1_Min && seriesType <= ChartSeries.DPFSum_Avg)
                 {
-                    values = values.Select(x => (float)Math.Abs(x)).ToList();
+                    values = values.Select(x => Math.Abs(x)).ToList();
                 }
                 
                 // Get timestamps from appropriate time series
@@ -439,11 +439,11 @@ namespace PQA_PC
                 {
                     timeSeries = _recordDock.InpTimeSeries;
                 }
-                else if ((int)seriesType < 512) // Simple measurements
+                else if (seriesType < ChartSeries.Harm_U1_00_Min) // Simple measurements
                 {
                     timeSeries = _recordDock.InpTimeSeries;
                 }
-                else if ((int)seriesType <= 3265) // Harmonics, up to I95F1P3
+                else if (seriesType <= ChartSeries.Phase_P3_50_Avg) // Harmonics and their phases
                 {
                     timeSeries = _recordDock.InhTimeSeries;
                 }

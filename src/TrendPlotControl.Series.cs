@@ -16,21 +16,21 @@ namespace PQA_PC
     public partial class TrendPlotControl : UserControl, ITrendChart
     {
         #region Add Series Methods
-        private void AddSubItemHarm(System.Windows.Forms.MenuItem tsmiU1harm, int start)
+        private void AddSubItemHarm(System.Windows.Forms.MenuItem parentMenu, ChartSeries start)
         {
             var selectAll = new System.Windows.Forms.MenuItem("1,3...11 th", (a, b) =>
             {
                 // Offsets 5, 11, 17, 23, 29 and 35 are the Avg slot (order*3+2) of orders 1, 3, 5,
                 // 7, 9 and 11.
-                AddSeries((ChartSeries)start + 5);
-                AddSeries((ChartSeries)start + 11);
-                AddSeries((ChartSeries)start + 17);
-                AddSeries((ChartSeries)start + 23);
-                AddSeries((ChartSeries)start + 29);
-                AddSeries((ChartSeries)start + 35);
+                AddSeries(start + 5);
+                AddSeries(start + 11);
+                AddSeries(start + 17);
+                AddSeries(start + 23);
+                AddSeries(start + 29);
+                AddSeries(start + 35);
                 RefreshChart();
             });
-            tsmiU1harm.MenuItems.Add(selectAll);
+            parentMenu.MenuItems.Add(selectAll);
             
             // Orders 0 to 50 are listed, so start + 152 must still be a valid ChartSeries value.
             for (int i = 0; i < 51; i++)
@@ -40,70 +40,70 @@ namespace PQA_PC
                 System.Windows.Forms.MenuItem[] miArray = {new System.Windows.Forms.MenuItem("All", (a, b) => {
                     // Each harmonic order owns three consecutive enum values in the order Min,
                     // Max, Avg; for order 5 with start S, that is S+15, S+16 and S+17.
-                    AddSeries((ChartSeries)start + order * 3);
-                    AddSeries((ChartSeries)start + order * 3 + 1);
-                    AddSeries((ChartSeries)start + order * 3 + 2);
+                    AddSeries(start + order * 3);
+                    AddSeries(start + order * 3 + 1);
+                    AddSeries(start + order * 3 + 2);
                     // AddSeries does not redraw, so each menu action calls RefreshChart once after
                     // all its series are added.
                     RefreshChart();
                 }),new System.Windows.Forms.MenuItem("Max", (a, b) => {
-                    AddSeries((ChartSeries)start + order * 3 + 1);
+                    AddSeries(start + order * 3 + 1);
                     RefreshChart();
                 }),new System.Windows.Forms.MenuItem("Avg", (a, b) => {
-                    AddSeries((ChartSeries)start + order * 3 + 2);
+                    AddSeries(start + order * 3 + 2);
                     RefreshChart();
                 }), new System.Windows.Forms.MenuItem("Min", (a, b) => {
-                    AddSeries((ChartSeries)start + order * 3);
+                    AddSeries(start + order * 3);
                     RefreshChart();
                 })
              };
                 menuItem.MenuItems.AddRange(miArray);
-                tsmiU1harm.MenuItems.Add(menuItem);
+                parentMenu.MenuItems.Add(menuItem);
             }
         }
         
-        private void AddSubItemPhase(System.Windows.Forms.MenuItem tsmiU1harm, int start)
+        private void AddSubItemPhase(System.Windows.Forms.MenuItem parentMenu, ChartSeries start)
         {
             for (int i = 0; i < 51; i++)
             {
                 var menuItem = new System.Windows.Forms.MenuItem(i.ToString("00") + " th");
                 var order = i;
                 System.Windows.Forms.MenuItem[] miArray = {new System.Windows.Forms.MenuItem("All", (a, b) => {
-                    AddSeries((ChartSeries)start + order * 3);
-                    AddSeries((ChartSeries)start + order * 3 + 1);
-                    AddSeries((ChartSeries)start + order * 3 + 2);
+                    AddSeries(start + order * 3);
+                    AddSeries(start + order * 3 + 1);
+                    AddSeries(start + order * 3 + 2);
                     RefreshChart();
                 }),new System.Windows.Forms.MenuItem("Max", (a, b) => {
-                    AddSeries((ChartSeries)start + order * 3 + 1);
+                    AddSeries(start + order * 3 + 1);
                     RefreshChart();
                 }),new System.Windows.Forms.MenuItem("Avg", (a, b) => {
-                    AddSeries((ChartSeries)start + order * 3 + 2);
+                    AddSeries(start + order * 3 + 2);
                     RefreshChart();
                 }), new System.Windows.Forms.MenuItem("Min", (a, b) => {
-                    AddSeries((ChartSeries)start + order * 3);
+                    AddSeries(start + order * 3);
                     RefreshChart();
                 })
              };
                 menuItem.MenuItems.AddRange(miArray);
-                tsmiU1harm.MenuItems.Add(menuItem);
+                parentMenu.MenuItems.Add(menuItem);
             }
         }
         
-        private void AddSubItemIntHarm(System.Windows.Forms.MenuItem tsmiU1Intharm, int start)
+        private void AddSubItemIntHarm(System.Windows.Forms.MenuItem parentMenu, ChartSeries start)
         {
             var selectAll = new System.Windows.Forms.MenuItem("1.5,3.5...11.5 th", (a, b) =>
             {
                 // Same Avg offsets as the harmonic shortcut, for orders 1 to 11 in steps of two;
                 // the labels show these as 1.5 to 11.5.
-                AddSeries((ChartSeries)start + 5);
-                AddSeries((ChartSeries)start + 11);
-                AddSeries((ChartSeries)start + 17);
-                AddSeries((ChartSeries)start + 23);
-                AddSeries((ChartSeries)start + 29);
-                AddSeries((ChartSeries)start + 35);
+                AddSeries(start + 5);
+                AddSeries(start + 11);
+                AddSeries(start + 17);
+                AddSeries(start + 23);
+                AddSeries(start + 29);
+                AddSeries(start + 35);
                 RefreshChart();
             });
-            tsmiU1Intharm.MenuItems.Add(selectAll);
+            parentMenu.MenuItems.Add(selectAll);
             
             for (int i = 0; i < 51; i++)
             {
@@ -112,23 +112,23 @@ namespace PQA_PC
                 var menuItem = new System.Windows.Forms.MenuItem(i.ToString("00") + ".5 th");
                 var order = i;
                 System.Windows.Forms.MenuItem[] miArray = {new System.Windows.Forms.MenuItem("All", (a, b) => {
-                    AddSeries((ChartSeries)start + order * 3);
-                    AddSeries((ChartSeries)start + order * 3 + 1);
-                    AddSeries((ChartSeries)start + order * 3 + 2);
+                    AddSeries(start + order * 3);
+                    AddSeries(start + order * 3 + 1);
+                    AddSeries(start + order * 3 + 2);
                     RefreshChart();
                 }),new System.Windows.Forms.MenuItem("Max", (a, b) => {
-                    AddSeries((ChartSeries)start + order * 3 + 1);
+                    AddSeries(start + order * 3 + 1);
                     RefreshChart();
                 }),new System.Windows.Forms.MenuItem("Avg", (a, b) => {
-                    AddSeries((ChartSeries)start + order * 3 + 2);
+                    AddSeries(start + order * 3 + 2);
                     RefreshChart();
                 }), new System.Windows.Forms.MenuItem("Min", (a, b) => {
-                    AddSeries((ChartSeries)start + order * 3);
+                    AddSeries(start + order * 3);
                     RefreshChart();
                 })
              };
                 menuItem.MenuItems.AddRange(miArray);
-                tsmiU1Intharm.MenuItems.Add(menuItem);
+                parentMenu.MenuItems.Add(menuItem);
             }
         }
         #endregion
