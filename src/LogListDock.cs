@@ -613,7 +613,7 @@ public class LogListDock : DockContent
             default:
                 // Other records are deleted as their whole containing folder, recursively, after
                 // confirmation.
-                DeleteNonTprFile(fi);
+                DeleteRecordFolder(fi);
                 break;
         }
     }
@@ -628,7 +628,7 @@ public class LogListDock : DockContent
         }
     }
 
-    private void DeleteNonTprFile(FileInfo fi)
+    private void DeleteRecordFolder(FileInfo fi)
     {
         if (fi.Exists)
             if (MessageBox.Show(Resources.LogListDock_button3_Click_Are_you_sure_you_want_to_delete_, "",

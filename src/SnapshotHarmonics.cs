@@ -321,7 +321,7 @@ namespace PQA_PC
                     continue;
 
                 // Choose value getter based on display mode
-                var getHob = _harmonicsMode == HarmonicsDisplayMode.Harmonics
+                var getOrderValue = _harmonicsMode == HarmonicsDisplayMode.Harmonics
                     ? new Func<int, int, float>((channelIndex, order) => _data.MetChHarm[channelIndex].Harmonis[order])
                     : new Func<int, int, float>((channelIndex, order) => _data.MetChHarm[channelIndex].InterHarmonics[order]);
                     
@@ -339,23 +339,23 @@ namespace PQA_PC
                 {
                     Order = i,
                     OrderStr = orderStr,
-                    U1Val = getHob(0, i),
-                    U1Percent = CalculatePercentage(getHob(0, i), u1Rms, u1Fund),
+                    U1Val = getOrderValue(0, i),
+                    U1Percent = CalculatePercentage(getOrderValue(0, i), u1Rms, u1Fund),
                     U1Phase = _data.MetChHarm[0].Angle[i],
-                    I1Val = getHob(3, i),
-                    I1Percent = CalculatePercentage(getHob(3, i), (mv.I1.Rms), i1Fund),
+                    I1Val = getOrderValue(3, i),
+                    I1Percent = CalculatePercentage(getOrderValue(3, i), (mv.I1.Rms), i1Fund),
                     I1Phase = _data.MetChHarm[3].Angle[i],
-                    U2Val = getHob(1, i),
-                    U2Percent = CalculatePercentage(getHob(1, i), (u2Rms), u2Fund),
+                    U2Val = getOrderValue(1, i),
+                    U2Percent = CalculatePercentage(getOrderValue(1, i), (u2Rms), u2Fund),
                     U2Phase = _data.MetChHarm[1].Angle[i],
-                    I2Val = getHob(4, i),
-                    I2Percent = CalculatePercentage(getHob(4, i), (mv.I2.Rms), i2Fund),
+                    I2Val = getOrderValue(4, i),
+                    I2Percent = CalculatePercentage(getOrderValue(4, i), (mv.I2.Rms), i2Fund),
                     I2Phase = _data.MetChHarm[4].Angle[i],
-                    U3Val = getHob(2, i),
-                    U3Percent = CalculatePercentage(getHob(2, i), (u3Rms), u3Fund),
+                    U3Val = getOrderValue(2, i),
+                    U3Percent = CalculatePercentage(getOrderValue(2, i), (u3Rms), u3Fund),
                     U3Phase = _data.MetChHarm[2].Angle[i],
-                    I3Val = getHob(5, i),
-                    I3Percent = CalculatePercentage(getHob(5, i), (mv.I3.Rms), i3Fund),
+                    I3Val = getOrderValue(5, i),
+                    I3Percent = CalculatePercentage(getOrderValue(5, i), (mv.I3.Rms), i3Fund),
                     I3Phase = _data.MetChHarm[5].Angle[i]
                 };
                 dataSource.Add(parameterSnapshot);
@@ -1587,15 +1587,15 @@ namespace PQA_PC
                 {
                     // Set when at least one other phase is still on. If it stays false, this phase
                     // was the last one shown.
-                    bool wouldBeAllOff = false;
-                    if (tag != "_showL1" && _showL1) wouldBeAllOff = true;
-                    if (tag != "_showL2" && _showL2) wouldBeAllOff = true;
-                    if (tag != "_showL3" && _showL3) wouldBeAllOff = true;
+                    bool anotherPhaseShown = false;
+                    if (tag != "_showL1" && _showL1) anotherPhaseShown = true;
+                    if (tag != "_showL2" && _showL2) anotherPhaseShown = true;
+                    if (tag != "_showL3" && _showL3) anotherPhaseShown = true;
                     
                     // Unchecking L1 as the last phase is simply reverted. For L2 or L3, L1 is
                     // switched on instead and the flag update below still clears the unchecked
                     // phase, so display moves to L1.
-                    if (!wouldBeAllOff)
+                    if (!anotherPhaseShown)
                     {
                         // Re-check the L1 checkbox itself
                         if (tag == "_showL1")

@@ -478,7 +478,7 @@ namespace PQA_PC
         private void toolStripButton1_Click(object sender, EventArgs e)
         {
             try { Directory.CreateDirectory(Program.Settings["main"]["ReportPath"].ToString()); } catch (Exception) { }
-            var ofdl = new SaveFileDialog
+            var saveDialog = new SaveFileDialog
             {
                 InitialDirectory = Program.Settings["main"]["ReportPath"].ToString(),
                 FileName = "Log_" + _recordDock.RecordData.RecSnapshot.Value.Time.ToString("yyMMdd_HHmmss") + ".csv",
@@ -486,9 +486,9 @@ namespace PQA_PC
                 FilterIndex = 2,
                 Title = Resources.TableDock_toolStripButton1_Click_Save_logInfo_Data_to_CSV,
             };
-            if (ofdl.ShowDialog() == DialogResult.OK)
+            if (saveDialog.ShowDialog() == DialogResult.OK)
             {
-                var fileName = ofdl.FileName;
+                var fileName = saveDialog.FileName;
                 // Stops the export when the existing file cannot be removed, for example while
                 // another program has it open.
                 if (!helper.SafeDeleteFile(fileName))

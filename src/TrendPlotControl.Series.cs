@@ -234,10 +234,10 @@ namespace PQA_PC
                     return;
 
                 var control = table.GetControlFromPosition(0, row);
-                var ContrlupUp = table.GetControlFromPosition(0, row - 1);
+                var controlAbove = table.GetControlFromPosition(0, row - 1);
 
                 table.Controls.Add(control, 0, row - 1);
-                table.Controls.Add(ContrlupUp, 0, row);
+                table.Controls.Add(controlAbove, 0, row);
             };
             panel.Controls.Add(btnUp);
 
@@ -253,16 +253,16 @@ namespace PQA_PC
                 int row = table.GetRow(((System.Windows.Forms.Button)sender).Parent.Parent.Parent);
 
                 var control = table.GetControlFromPosition(0, row);
-                var ContrldownDown = table.GetControlFromPosition(0, row + 1);
+                var controlBelow = table.GetControlFromPosition(0, row + 1);
 
                 // The last row has no row below it, so nothing is swapped.
                 if (control == null)
                     return;
-                if (ContrldownDown == null)
+                if (controlBelow == null)
                     return;
 
                 table.Controls.Add(control, 0, row + 1);
-                table.Controls.Add(ContrldownDown, 0, row);
+                table.Controls.Add(controlBelow, 0, row);
             };
             panel.Controls.Add(btnDown);
             int i = 0;
