@@ -975,12 +975,10 @@ namespace PQA_PC
 
         public async Task<bool> GetIdn()
         {
-            bool ret = false;
             try
             {
                 await _semaphore.WaitAsync();
-                ret = await SendCmd("\r\n*idn?\r\n");
-                return ret;
+                return await SendCmd("\r\n*idn?\r\n");
             }
             finally
             {

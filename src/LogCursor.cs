@@ -307,16 +307,6 @@ namespace PQA_PC
             var vals = LogFileReader.RecordGetIntervalData(_recordDock.RecordData, idx, out _dt);
             if (vals == null)
                 return;
-            var snap = _recordDock.RecordData.RecSnapshot.Value;
-            var u1 = snap.U1;
-            var u2 = snap.U2;
-            var u3 = snap.U3;
-            if (_recordDock.RecordData.RecSnapshot.Setting.ConnMode == ConnMode._3P3W || _recordDock.RecordData.RecSnapshot.Setting.ConnMode == ConnMode._3P3W2M)
-            {
-                var u12 = snap.U12;
-                var u23 = snap.U23;
-                var u31 = snap.U31;
-            }
             // Each row takes a translated name, a tag and 15 values in grid column order, L1 to
             // L3, LN and Total as min, avg, max. NaN marks a cell with no value.
             Vals.Clear();

@@ -185,7 +185,7 @@ namespace PQA_PC
 							}
 							// Series for one phase are spaced three enum values apart per order,
 							// so h * 3 steps from the order-0 series to order h.
-							y = LogFileReader.GetSeriseData(dbPathForSave, (ChartSeries)(serName + h * 3), ms, recInfo);
+							y = LogFileReader.GetSeriseData(dbPathForSave, serName + h * 3, ms, recInfo);
 							if (y.Count == 0)
 							{
 								HarmZeroCnt++;
@@ -250,7 +250,7 @@ namespace PQA_PC
 							}
 							// Interharmonic series use the same three-value spacing per order as
 							// the harmonic ones.
-							y = LogFileReader.GetSeriseData(dbPathForSave, (ChartSeries)(intSerName + ih * 3), ms, recInfo);
+							y = LogFileReader.GetSeriseData(dbPathForSave, intSerName + ih * 3, ms, recInfo);
 							if (y.Count == 0)
 							{
 								break;

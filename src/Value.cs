@@ -371,9 +371,7 @@ namespace PQA_PC
                 szFormat += "0";
             }
 
-            var ret = (absF / Math.Pow(10, 24) / unitValue).ToString(szFormat) + units[unitIndex];
-
-            return ret;
+            return (absF / Math.Pow(10, 24) / unitValue).ToString(szFormat) + units[unitIndex];
         }
 
         //제품마다 채널 다른거 체크
