@@ -829,45 +829,7 @@ namespace PQA_PC
         }
 
         /// <summary>
-        /// Integer-only labels: THD, DC, 5, 10, … 50. The resize and export paths use the
-        /// grouped-bar labels instead, so an interharmonic chart keeps its ".5" labels.
-        /// </summary>
-        private static void SetupCustomXAxisLabels(ScottPlot.Plot plot)
-        {
-            // Create custom tick labels for the grouped bars
-            var tickPositions = new List<double>();
-            var tickLabels = new List<string>();
-
-            // Add THD tick at position -2
-            tickPositions.Add(-2);
-            tickLabels.Add("THD");
-
-            // Add harmonic ticks at regular intervals using the configurable group spacing
-            // We want to show labels only for specific harmonics to avoid crowding
-            for (int harmonic = 0; harmonic <= 50; harmonic += 5)
-            {
-                tickPositions.Add(harmonic);
-                tickLabels.Add(harmonic == 0 ? "DC" : harmonic.ToString());
-            }
-
-            // Set custom tick positions and labels
-            var customTicks = new List<ScottPlot.Tick>();
-            for (int i = 0; i < tickPositions.Count; i++)
-            {
-                customTicks.Add(new ScottPlot.Tick(tickPositions[i], tickLabels[i]));
-            }
-
-            plot.Axes.Bottom.TickGenerator = new ScottPlot.TickGenerators.NumericManual(
-                customTicks.ToArray()
-            );
-
-            // Ensure the axis limits show all the bars properly with proper spacing
-            // Use THD position (-2) and maxHarmonic (50) with some padding
-            plot.Axes.SetLimitsX(-3, 51);
-        }
-
-        /// <summary>
-        /// Same as SetupCustomXAxisLabels, but labels interharmonic groups as "5.5", "10.5" and so
+        /// Labels THD, DC, 5, 10, … 50; in interharmonic mode the groups read "5.5", "10.5" and so
         /// on. DC keeps its own label.
         /// </summary>
         private static void SetupCustomXAxisLabelsForGroupedBars(ScottPlot.Plot plot, HarmonicsDisplayMode harmonicsMode)
