@@ -312,14 +312,14 @@ namespace PQA_PC
             renameForm.CancelButton = cancelButton;
             if (renameForm.ShowDialog() == DialogResult.OK)
             {
-                // The .bmp and .bin are moved to the new stem before the .bif, and the .bif keeps
-                // its own extension, so the three files keep matching names.
                 string newStem = Path.Combine(f.DirectoryName, textBox.Text);
                 if (new[] { ".bmp", ".bin", f.Extension }.Any(ext => File.Exists(newStem + ext) && !string.Equals(newStem + ext, Path.ChangeExtension(f.FullName, ext), StringComparison.OrdinalIgnoreCase)))
                 {
                     MessageBox.Show("A file with this name already exists.");
                     return;
                 }
+                // The .bmp and .bin are moved to the new stem before the .bif, and the .bif keeps
+                // its own extension, so the three files keep matching names.
                 FileInfo bm = new FileInfo(Path.ChangeExtension(f.FullName, ".bmp"));
                 bm?.MoveTo(Path.Combine(f.DirectoryName, textBox.Text + ".bmp"));
                 FileInfo dt = new FileInfo(Path.ChangeExtension(f.FullName, ".bin"));
