@@ -1154,9 +1154,12 @@ namespace PQA_PC
                 {
                     // For example, a 40000-byte BIF is read as 16384, 16384 and 7232.
                     bytesToRead = Math.Min(chunkSize, bifSize - offset);
-                    // A failed or timed-out chunk is not retried; offset still advances, and that
-                    // range of the saved file is left as it was.
-                    await GetFile2(bifPath, offset, bytesToRead);
+                    // A failed or timed-out chunk is asked for again at the same offset until it
+                    // arrives or the download is cancelled.
+                    while (!await GetFile2(bifPath, offset, bytesToRead))
+                    {
+                        cancellationToken.ThrowIfCancellationRequested();
+                    }
                     offset += bytesToRead;
                     if (progress != null)
                     {
@@ -1171,7 +1174,10 @@ namespace PQA_PC
                 while (offset < binSize)
                 {
                     bytesToRead = Math.Min(chunkSize, binSize - offset);
-                    await GetFile2(binPath, offset, bytesToRead);
+                    while (!await GetFile2(binPath, offset, bytesToRead))
+                    {
+                        cancellationToken.ThrowIfCancellationRequested();
+                    }
                     offset += bytesToRead;
                     if (progress != null)
                     {
@@ -1184,7 +1190,10 @@ namespace PQA_PC
                 while (offset < bmpSize)
                 {
                     bytesToRead = Math.Min(chunkSize, bmpSize - offset);
-                    await GetFile2(bmpPath, offset, bytesToRead);
+                    while (!await GetFile2(bmpPath, offset, bytesToRead))
+                    {
+                        cancellationToken.ThrowIfCancellationRequested();
+                    }
                     offset += bytesToRead;
                     if (progress != null)
                     {

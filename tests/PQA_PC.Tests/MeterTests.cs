@@ -14,7 +14,8 @@ using static Ui;
 /// The meter jobs against the meter stand-in, as the program joins them: connect and list from the home
 /// page (USB, Bluetooth), download into the local lists and open (the transfer list's and the realtime
 /// window's Import), the realtime window's Auto Refresh; then the link rules Comm rests on: the
-/// firmware gate, '#' blocks split across reads, and a timeout inside a block.
+/// firmware gate, '#' blocks split across reads, and a timeout inside a block (a Bluetooth download's
+/// chunk is asked for again).
 /// </summary>
 public class MeterTests : IClassFixture<MeterCard>, IDisposable
 {
@@ -199,6 +200,22 @@ public class MeterTests : IClassFixture<MeterCard>, IDisposable
             Assert.Null(Wait(Comm.GetRemoteData()));   // half a block, then silence
             var live = Wait(Comm.GetRemoteData());
             Assert.Contains(live?.Value.U1.Rms ?? 0, _card.Snaps.Select(s => s.Spec.Values["U1.RMS"]));
+        }
+    }
+
+    [Fact]
+    public void ABluetoothSnapshotChunkThatTimesOutIsAskedForAgain()
+    {
+        using (var relay = new SplitRelay(_card.Sim.Port))
+        {
+            Use(relay.Endpoint);
+            Assert.True(Wait(Comm.FindDeviceAsyncBT()));
+            var t = _card.Snaps[0];
+            relay.CutNext = true;   // the BIF's first chunk: half, then silence
+            Wait(Comm.GetSnapshot(_card.DevicePath(t.Bif)));   // Bluetooth: the files chunk by chunk
+            string dir = Path.Combine(Program.GetAppDataPath(), "transfer", MeterCard.Serial);
+            foreach (var f in new[] { t.Bif, t.Bin, t.Bmp })
+                Assert.Equal(File.ReadAllBytes(f), File.ReadAllBytes(dir + _card.DevicePath(f)));
         }
     }
 
