@@ -247,10 +247,10 @@ namespace PQA_PC
 
         /// <summary>
         /// Runs the whole table rebuild: loads timestamps, adds one column per series selected in
-        /// the record dock, keeps rows inside the record dock's start and end time, then binds the
-        /// result on the UI thread. A call made while another rebuild is running returns at once
-        /// without queuing, so a selection change made during a rebuild is shown only after a later
-        /// refresh.
+        /// the record dock or ticked in the tree, keeps rows inside the record dock's start and end
+        /// time, then binds the result on the UI thread. A call made while another rebuild is
+        /// running returns at once without queuing, so a selection change made during a rebuild is
+        /// shown only after a later refresh.
         /// </summary>
         public async Task RefreshDatagridAsync(IProgress<(string Message, int Progress, string Status, int ProgressPercentage)> progress, CancellationToken cancellationToken)
         {
@@ -295,10 +295,9 @@ namespace PQA_PC
 
                 progress?.Report((Resources.TableDock_LoadingTableData, 85, Resources.TableDock_AddingDataColumns, 50));
 
-                // Columns come from the record dock's selection, not from the tree's own
-                // _itemSeries list. Distinct stops the same series from being added twice under
-                // one column name.
-                var dataTypes = _recordDock.SelectedSeries.Distinct().ToList();
+                // Columns come from the record dock's selection and then the series ticked in the
+                // tree. Union stops the same series from being added twice under one column name.
+                var dataTypes = _recordDock.SelectedSeries.Union(_itemSeries).ToList();
                 int processedItems = 0;
                 foreach (var item in dataTypes)
                 {

@@ -139,6 +139,23 @@ public class RecordWindowTests : IClassFixture<RecordWindowFixture>
     }
 
     [Fact]
+    public void TickingASeriesInTheTableTreeAddsItsColumnAndUntickingRemovesIt()
+    {
+        var table = Ui.Content<TableDock>(Dock);
+        var grid = Ui.Get<DataGridView>(table, "dataGridView1");
+        IEnumerable<TreeNode> Nodes(TreeNodeCollection n) => n.Cast<TreeNode>().SelectMany(x => new[] { x }.Concat(Nodes(x.Nodes)));
+        var leaf = Nodes(Ui.Get<TreeView>(table, "treeView1").Nodes).Single(n => Equals(n.Tag, ChartSeries.KF1_Avg));
+        bool Shown() => grid.Columns.Cast<DataGridViewColumn>().Any(c => c.HeaderText == ChartUtil.GetEnumDescription(ChartSeries.KF1_Avg));
+        foreach (var tick in new[] { true, false })
+        {
+            // no rebuild running or due, so the tick's own refresh is the one that runs
+            RecordModal.Pump(() => !Ui.Get<bool>(table, "refreshing") && !Ui.Get<System.Windows.Forms.Timer>(table, "timer1").Enabled);
+            leaf.Checked = tick;
+            RecordModal.Pump(() => Shown() == tick);
+        }
+    }
+
+    [Fact]
     public void CursorCsvHoldsTheValuesAtTheCursor()
     {
         Period(0, Rec.Count - 1);
