@@ -548,9 +548,10 @@ namespace PQA_PC
         /// <summary>
         /// Runs work inside a modal dialog and returns only after the dialog closes. Exceptions
         /// from work are caught and mapped to DialogResult: OK when it completes, Cancel on
-        /// OperationCanceledException, Abort on anything else. None reach the caller.
+        /// OperationCanceledException, Abort on anything else. None reach the caller, which gets
+        /// that DialogResult instead.
         /// </summary>
-        public static async Task ShowAsync(IWin32Window owner, Func<IProgress<(string mainMessage, int mainValue, string subMessage, int subValue)>, CancellationToken, Task> work, string initialMessage = null, bool useSubProgress = true, bool showCancelButton = true)
+        public static async Task<DialogResult> ShowAsync(IWin32Window owner, Func<IProgress<(string mainMessage, int mainValue, string subMessage, int subValue)>, CancellationToken, Task> work, string initialMessage = null, bool useSubProgress = true, bool showCancelButton = true)
         {
             if (initialMessage == null)
             {
@@ -611,9 +612,10 @@ namespace PQA_PC
                 };
 
                 // Start showing dialog
-                form.ShowDialog(owner);
+                var result = form.ShowDialog(owner);
 
                 await Task.Delay(1);
+                return result;
             }
             finally
             {
