@@ -23,7 +23,7 @@ namespace PQA_PC
     {
         public RecordDock _recordDock;
 
-        public readonly float[] HarmLimit = { 100, 100, 2, 5, 1, 6.5f, 0.5f, 5, 0.5f, 1.5f, 0.5f, 3.5f, 0.5f, 3, 0.5f, 0.5f, 0.5f, 2, 0.5f, 1.5f, 0.5f, 0.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f };
+        public readonly float[] HarmLimit = { 100, 100, 2, 5, 1, 6, 0.5f, 5, 0.5f, 1.5f, 0.5f, 3.5f, 0.5f, 3, 0.5f, 0.5f, 0.5f, 2, 0.5f, 1.5f, 0.5f, 0.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f };
 
         public string ClientAddress1;
         public string ClientAddress2;
@@ -358,15 +358,14 @@ namespace PQA_PC
 
             #region Plt
             dataf = LogFileReader.GetSeriseData(dbPath, ChartSeries.Plt1_Avg, setting, info);
-            // Flicker uses the raw stored values, with no time-window filter and no resampling, so
-            // it covers the whole recording rather than just sdt–edt.
-            PltL1 = Percentile(dataf.ToArray(), 0.95f);
+            // Flicker uses the raw stored values inside sdt–edt, with no resampling.
+            PltL1 = Percentile(new Series<DateTime, float>(wave.Values, dataf).Where(x => x.Key >= sdt && x.Key <= edt).Values.ToArray(), 0.95f);
 
             dataf = LogFileReader.GetSeriseData(dbPath, ChartSeries.Plt2_Avg, setting, info);
-            PltL2 = Percentile(dataf.ToArray(), 0.95f);
+            PltL2 = Percentile(new Series<DateTime, float>(wave.Values, dataf).Where(x => x.Key >= sdt && x.Key <= edt).Values.ToArray(), 0.95f);
 
             dataf = LogFileReader.GetSeriseData(dbPath, ChartSeries.Plt3_Avg, setting, info);
-            PltL3 = Percentile(dataf.ToArray(), 0.95f);
+            PltL3 = Percentile(new Series<DateTime, float>(wave.Values, dataf).Where(x => x.Key >= sdt && x.Key <= edt).Values.ToArray(), 0.95f);
 
             // Every phase must have a 95th-percentile Plt of at most 1 to pass.
             if (PltL1 <= 1 && PltL2 <= 1 && PltL3 <= 1)

@@ -37,7 +37,7 @@ namespace PQA_PC
 		public double FreqMin; //주파수 최소
 		public bool FreqPass100; //주파수 100% 기준 PASS 여부
 		public bool FreqPass99_5; //주파수 99.5% 기준 PASS 여부
-		public readonly float[] HarmLimit = new[] { 100, 100, 2, 5, 1, 6.5f, 0.5f, 5, 0.5f, 1.5f, 0.5f, 3.5f, 0.5f, 3, 0.5f, 0.5f, 0.5f, 2, 0.5f, 1.5f, 0.5f, 0.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f }; //고조파 규격
+		public readonly float[] HarmLimit = new[] { 100, 100, 2, 5, 1, 6, 0.5f, 5, 0.5f, 1.5f, 0.5f, 3.5f, 0.5f, 3, 0.5f, 0.5f, 0.5f, 2, 0.5f, 1.5f, 0.5f, 0.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f, 1.5f, 0.5f }; //고조파 규격
 		public double[,] HarmPer; //고조파 상차수별 95% 값
 		public bool[,] HarmPass; //고조파 차수별 PASS 여부
 		public bool HarmPassAll; //고조파 규격 전체 PASS 여부

@@ -59,7 +59,8 @@ public class ReportTests : IDisposable
     /// <summary>
     /// Each EN50160 item just past one of its limits: one 10-minute mean of L1 at 200 V (inside the 100 %
     /// band, outside the 95 % band), one 10 s frequency of 50.6 Hz (inside 47-52 Hz, but the 99.5 % value
-    /// passes 50.5 Hz), Plt L1 1.2, unbalance 2.5 %, U1 H5 at 7 % (limit 6 %).
+    /// passes 50.5 Hz), Plt L1 1.2 from record 10 on (0.5 before), unbalance 2.5 %, U1 H5 at 7 % and U3 H5 at
+    /// 6.2 % (limit 6 %).
     /// </summary>
     static float Bad(int c, int i)
     {
@@ -68,9 +69,10 @@ public class ReportTests : IDisposable
             case ChartSeries.U1Rms_Avg: return i < 10 ? 200 : 230;
             case ChartSeries.U2Rms_Avg: case ChartSeries.U3Rms_Avg: return 230;
             case ChartSeries.Freq10s_Avg: return i == 29 ? 50.6f : 50;
-            case ChartSeries.Plt1_Avg: return 1.2f;
+            case ChartSeries.Plt1_Avg: return i < 10 ? 0.5f : 1.2f;
             case ChartSeries.UUnb_Avg: return 2.5f;
             case ChartSeries.Harm_U1_05_Avg: return 16.1f;
+            case ChartSeries.Harm_U3_05_Avg: return 14.26f;
         }
         return Good(c, i);
     }
@@ -118,9 +120,10 @@ public class ReportTests : IDisposable
         Assert.Equal((50.6, true, false), (Math.Round(rd.FreqMax, 3), rd.FreqPass100, rd.FreqPass99_5));
         Assert.Equal((1.2, false), (Math.Round(rd.PltL1, 3), rd.PltPass));
         Assert.Equal((2.5, false), (Math.Round(rd.Uunb, 3), rd.UunbPass));
-        // harmonics in % of the nominal voltage: U1 H5 at 7 % fails its 6 %, H3 at 1 V and U2 H5 at 5 % pass
+        // harmonics in % of the nominal voltage: U1 H5 at 7 % and U3 H5 at 6.2 % fail their 6 %, H3 at 1 V
+        // and U2 H5 at 5 % pass
         Assert.Equal(7.0, Math.Round(rd.HarmPer[0, 5], 1));
-        Assert.Equal((false, true, true, false), (rd.HarmPass[0, 5], rd.HarmPass[0, 3], rd.HarmPass[1, 5], rd.HarmPassAll));
+        Assert.Equal((false, true, true, false, false), (rd.HarmPass[0, 5], rd.HarmPass[0, 3], rd.HarmPass[1, 5], rd.HarmPass[2, 5], rd.HarmPassAll));
         // the dip (1.775 s, worst 170.25 V = 74 % of 230 V) counts once, at its end, in 1-5 s x 70-80 %
         Assert.Equal((1, 1), (rd.DipAll, rd.Dip[3, 1]));
         // each swell counts once, at its end: 125 % for 2 s in 0.5-5 s x over 120 %, 115 % for 0.3 s in 10-500 ms x up to 120 %
@@ -133,6 +136,13 @@ public class ReportTests : IDisposable
         string text = PdfText(Made("Report_*.pdf"));
         Assert.Contains("U ≥ 120 0 1 0 ", text);
         Assert.Contains("120 > U > 110 1 0 0 ", text);
+
+        // a report of the first ten records alone: their Plt L1 of 0.5 passes
+        dock.StartDateTime = dock.FullStartDateTime;
+        dock.EndDateTime = dock.FullStartDateTime.AddMinutes(9);
+        RecordModal.Pump(() => Ui.Get<DataGridView>(Ui.Content<TableDock>(dock), "dataGridView1").Rows.Count == 10);
+        rd = new ReportData(dock);
+        Assert.Equal((0.5, true), (Math.Round(rd.PltL1, 3), rd.PltPass));
     }
 
     [Fact]
